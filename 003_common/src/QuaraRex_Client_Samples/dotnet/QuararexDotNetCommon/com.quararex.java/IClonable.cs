@@ -1,0 +1,9 @@
+using System;
+
+namespace com.quararex.java
+{
+	public interface IClonable
+	{
+		Object clone();
+	}
+}

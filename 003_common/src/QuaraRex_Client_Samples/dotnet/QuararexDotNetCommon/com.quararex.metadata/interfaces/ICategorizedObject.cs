@@ -1,0 +1,11 @@
+using System;
+
+namespace com.quararex.metadata
+{
+    public interface ICategorizedObject
+    {
+        String getCategory();
+
+        void setCategory(String value);
+    }
+}

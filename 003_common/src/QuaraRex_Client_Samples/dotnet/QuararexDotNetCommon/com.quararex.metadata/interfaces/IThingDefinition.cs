@@ -1,0 +1,10 @@
+using com.quararex.types;
+
+namespace com.quararex.metadata {
+	public interface IThingDefinition : INamedObject {
+
+		ThingShapeDefinition getMetadata();
+
+		
+	}
+}
