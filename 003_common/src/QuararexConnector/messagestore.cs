@@ -5,7 +5,8 @@ namespace com.quararex.messagestore
     public class MessageStoreConfiguration {
         public enum StoreType {
             ALL,
-            FOLD
+            FOLD,
+            STORE_AND_FORWARD
         }
         bool _isPersistent;
         StoreType _storageType = StoreType.FOLD;

@@ -6,7 +6,6 @@ using com.quararex.common.exceptions;
 using com.quararex.common.interfaces;
 using com.quararex.common.logging;
 using com.quararex.communications.client.things;
-using com.quararex.communications.constants;
 using com.quararex.metadata;
 using com.quararex.metadata.collections;
 using com.quararex.types;

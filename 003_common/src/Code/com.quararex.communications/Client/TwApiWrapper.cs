@@ -399,6 +399,7 @@ namespace com.quararex.communications.client
         /// </summary>
         private static void SetPathOfCoreLibrary()
         {
+            if (!OperatingSystem.IsWindows()) return;
             string pathToCore = null;
 
             try

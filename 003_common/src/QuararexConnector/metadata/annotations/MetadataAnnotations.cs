@@ -4,13 +4,11 @@ using System.Diagnostics;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using com.quararex.common.logging;
-using com.quararex.types.primitives.constants;
 using com.quararex.types.primitives.structs;
 using com.quararex.types.primitives;
 using com.quararex.types.constants;
 using com.quararex.types;
 using com.quararex.types.collections;
-using com.quararex.types.tables;
 
 namespace com.quararex.metadata.annotations {
     /// <summary>

@@ -7,7 +7,6 @@ using com.quararex.common.exceptions;
 using com.quararex.types;
 using com.quararex.common.utils;
 using com.quararex.types.constants;
-using com.quararex.common.constants;
 
 namespace com.quararex.types.primitives
 {

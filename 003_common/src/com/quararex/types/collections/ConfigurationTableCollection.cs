@@ -154,7 +154,7 @@ namespace com.quararex.types.collections
 
                 foreach (ConfigurationTable ct in Values)
                 {
-                    ValueCollection row = new ValueCollection();
+                    com.quararex.types.collections.ValueCollection row = new com.quararex.types.collections.ValueCollection();
                     row.Add("name", new StringPrimitive(ct.getName()));
                     row.Add("configurationData", new InfoTablePrimitive(ct));
                     result.addRow(row);

@@ -1,7 +1,6 @@
 using System;
 using com.quararex.common;
 using com.quararex.communications.common;
-using com.quararex.communications.constants;
 
 namespace com.quararex.communications.client
 {

@@ -7,7 +7,6 @@ using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.primitives;
 using com.quararex.types.primitives.structs;
-using com.quararex.types.primitives.containers;
 using com.quararex.metadata.annotations;
 using com.quararex.common;
 
