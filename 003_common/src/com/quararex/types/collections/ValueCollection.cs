@@ -429,7 +429,7 @@ namespace com.quararex.types.collections
                     IPrimitiveType prim = null;
                     try
                     {
-                        prim = BaseTypes.ConvertToPrimitive(value.Value<String>(), fd.getBaseType());
+                        prim = BaseTypes.ConvertToPrimitive(value, fd.getBaseType());
                         if (prim != null)
                         {
                             aResult.Add(fd.getName(), prim);

@@ -61,7 +61,7 @@ namespace com.quararex.types.primitives
 
         public object getSerializedValue()
         {
-            return _value.Ticks / 10000;
+            return DateUtilities.ToJavaTime(_value);
         }
 
         public JToken getJSONSerializedValue()
