@@ -53,7 +53,7 @@ namespace com.quararex.metadata
         public ServiceMapping getServiceMapping(String name) { return _serviceMappingCollection[name]; }
         public PropertyDefinition getPropertyDefinition(String name) { return _propertyDefinitionCollection[name]; }
         public EventDefinition getEventDefinition(String name) { return _eventDefinitionCollection[name]; }
-        public ServiceDefinition getServiceDefinition(String name) { return _serviceDefinitionCollection[name]; }
+        public ServiceDefinition getServiceDefinition(String name) { return _serviceDefinitionCollection.ContainsKey(name) ? _serviceDefinitionCollection[name] : null; }
         #endregion
 
         public DataShapeDefinition propertiesToDataShape()

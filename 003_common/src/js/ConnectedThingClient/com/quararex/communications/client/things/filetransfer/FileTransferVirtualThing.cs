@@ -290,8 +290,8 @@ namespace com.quararex.communications.client.things.filetransfer
 			}
 
 			int result = TwApiWrapper.twFileManager_AddVirtualDir(getBindingName(),
-				Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(dirName)),
-				Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(path)));
+				Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(dirName + "\0")),
+				Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(path + "\0")));
 			if (result != 0)
 			{
 				throw new TwApiException(result, "Error registering virtual directory with the FileManager.", LOG, "twFileManager_AddVirtualDir returned {0}. ThingName: {1} DirName: {2} Path: {3}", result, getBindingName(), dirName, path);
