@@ -48,7 +48,7 @@ namespace com.quararex.common.utils
 			}
 			
 			if (timeout > 0)
-				req.Timeout = (int)timeout;
+				req.Timeout = (int)(timeout * 1000);
 
 			if (useProxy) {
 				if(String.IsNullOrEmpty(proxyScheme))
@@ -454,7 +454,7 @@ namespace com.quararex.common.utils
 			Stream responseStream = res.GetResponseStream();
 			using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 			{
-				streamReader.ReadToEnd();
+				response = JSONUtilities.readJSON(streamReader.ReadToEnd());
 			}
 			res.Close();
 			if (withCookies)
@@ -542,7 +542,7 @@ namespace com.quararex.common.utils
 			Stream responseStream = res.GetResponseStream();
 			using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 			{
-				streamReader.ReadToEnd();
+				response = JSONUtilities.readJSON(streamReader.ReadToEnd());
 			}
 			res.Close();
 			if (withCookies)
