@@ -53,7 +53,7 @@ namespace com.quararex.osipi
                 bool success = this._thread.Join(MaxWaitBeforeAbortingThreads);
                 if (!success)
                 {
-                    this._thread.Abort();
+                    LoggerFactory.Log(this._logger, System.Diagnostics.TraceEventType.Warning, "OSIPI client thread did not end in time.");
                 }
             }
         }

@@ -29,9 +29,9 @@ namespace com.quararex.osipi
             private static readonly PISystems systems = new PISystems();
             public static readonly PISystem PISystem = systems.DefaultPISystem;
             static string executionLocation = Assembly.GetExecutingAssembly().Location;
-            public static string ExecutionDirectory = executionLocation.Substring(0, executionLocation.LastIndexOf('\\'));
+            public static string ExecutionDirectory = Path.GetDirectoryName(executionLocation);
             public static readonly KeyValuePair<string,string> DefaultHierarchyFilesVirtualDirectory 
-                = new KeyValuePair<string, string>("HierachyFiles", Path.Combine(ExecutionDirectory + @"\HierarchyFiles\"));
+                = new KeyValuePair<string, string>("HierachyFiles", Path.Combine(ExecutionDirectory, "HierarchyFiles"));
         }
 
         private static class ExtensionDefaults

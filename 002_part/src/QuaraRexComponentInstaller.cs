@@ -282,6 +282,7 @@ namespace com.quararex.osipi
                     requestStream.Write(formData, 0, formData.Length);
                     requestStream.Close();
                 }
+                httpWebRequest.GetResponse().Close();
                 #endregion
             }
             #endregion
@@ -339,7 +340,7 @@ namespace com.quararex.osipi
         /// <summary>
         /// Get assembly execution directory
         /// </summary>
-        private static readonly string executionDirectory = executionLocation.Substring(0,executionLocation.LastIndexOf('\\'));
+        private static readonly string executionDirectory = Path.GetDirectoryName(executionLocation);
         #endregion
     }
 }

@@ -5,12 +5,12 @@ using System;
 using System.IO;
 using System.Reflection;
 
-namespace OSIPIConnector.OSIPILicense
+namespace com.quararex.osipi.OSIPILicense
 {
     class TrialInfo
     {
         private static readonly string ExecutionLocation = Assembly.GetExecutingAssembly().Location;
-        private static readonly string ExecutionDirectory = ExecutionLocation.Substring(0, ExecutionLocation.LastIndexOf('\\'));
+        private static readonly string ExecutionDirectory = Path.GetDirectoryName(ExecutionLocation);
 
         private bool trialGenerated;
         private DateTime generationDateTime;
@@ -57,7 +57,7 @@ namespace OSIPIConnector.OSIPILicense
         private void Save()
         {
             string encryptedContent = Crypto.Encrypt(this.ToString());
-            using (StreamWriter sw = new StreamWriter(ExecutionDirectory + "\\" + filename))
+            using (StreamWriter sw = new StreamWriter(Path.Combine(ExecutionDirectory, filename)))
             {
                 sw.Write(encryptedContent);
             }
@@ -79,7 +79,7 @@ namespace OSIPIConnector.OSIPILicense
         {
             if (instance == null)
             {
-                instance = new TrialInfo(ExecutionDirectory + "\\" + filename);
+                instance = new TrialInfo(Path.Combine(ExecutionDirectory, filename));
             }
             return instance;
         }

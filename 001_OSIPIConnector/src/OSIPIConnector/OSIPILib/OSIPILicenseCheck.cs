@@ -44,15 +44,15 @@ namespace com.quararex.osipi
             try
             {
                 string filename = Assembly.GetExecutingAssembly().Location;
-                string exeDir = filename.Substring(0, filename.LastIndexOf('\\'));
-                string pathToExecute = System.IO.Path.Combine(exeDir + "\\" + LicenseFileName);
+                string exeDir = System.IO.Path.GetDirectoryName(filename);
+                string pathToExecute = System.IO.Path.Combine(exeDir, LicenseFileName);
 
                 if (System.IO.File.Exists(pathToExecute))
                 {
                     license = new License(pathToExecute);
                 } else 
                 {
-                    license = OSIPIConnector.OSIPILicense.TrialInfo.GenerateTrialLicense();
+                    license = OSIPILicense.TrialInfo.GenerateTrialLicense();
                     license.GenerateLicenseFile(pathToExecute);
                 }
                
