@@ -1613,6 +1613,7 @@ namespace com.quararex.osipi
                     for (int i = 0; i < afAttributeInfoTable.getRowCount(); i++)
                     {
                         ValueCollection vc = afAttributeInfoTable.getRow(i);
+                        infoTableResult = new ValueCollection();
 
                         string name = vc.getStringValue(AFATTRIBUTE_NAME);
                         string description = vc.getStringValue(AFATTRIBUTE_DESCRIPTION);
@@ -2184,7 +2185,7 @@ namespace com.quararex.osipi
                     value = valueAsNumber;
                 else if (attr.Type.Name == "Int16" || attr.Type.Name == "Int32" || attr.Type.Name == "Int64")
                     value = (Int64)valueAsNumber;
-                else if (attr.Type.Name == "Datetime")
+                else if (attr.Type.Name == "DateTime")
                     value = valueAsDate;
 
                 OSIsoft.AF.Asset.AFValue newValue = new OSIsoft.AF.Asset.AFValue(value, AFTime.Now);
@@ -2247,7 +2248,7 @@ namespace com.quararex.osipi
                         foreach (ValueCollection sourceRow in (List<ValueCollection>)tempInfo.getRows())
                         {
                             ValueCollection destinationRow = new ValueCollection();
-                            destinationRow.SetDateTimeValue(HIST_TIME, DateTime.Parse(sourceRow.getStringValue(HIST_TIME)));
+                            destinationRow.SetDateTimeValue(HIST_TIME, DateTime.Parse(sourceRow.getStringValue(HIST_TIME), null, System.Globalization.DateTimeStyles.RoundtripKind));
                             destinationRow.SetNumberValue(HIST_VALUE, sourceRow.getStringValue(HIST_VALUE));
                             tempInfoDestination.addRow(destinationRow);
                         }
