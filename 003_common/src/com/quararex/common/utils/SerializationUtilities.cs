@@ -73,7 +73,7 @@ namespace com.quararex.common.utils
 		public static void readNameFromJSON(JObject json, INamedObject obj)
 		{
 			obj.setName(json.Value<string>("name"));
-			obj.setDescription(json.Value<string>("description"));
+			obj.setDescription(json.Value<string>("description") ?? "");
 		}
 
 		public static void writeNameToJSON(JObject json, INamedObject obj)
