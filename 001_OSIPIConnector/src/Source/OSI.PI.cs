@@ -647,7 +647,7 @@ namespace com.quararex.osipi
                         if (parent != null)
                         {
                             parentID = direct.Parent.UniqueID;
-                            parentName = direct.Template.UniqueID;
+                            parentName = direct.Parent.Name;
                         }
 
                         string templateName = string.Empty;
