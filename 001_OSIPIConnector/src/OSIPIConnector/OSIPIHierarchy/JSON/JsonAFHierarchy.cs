@@ -42,7 +42,7 @@ namespace OSIPIConnector.OSIPIHierarchy
                             if (currentElement.UniqueID == pastElement.UniqueID)
                             {
                                 modification = "Modified";
-                                ICollection<Change.AFAttributeChangeItem> attributeChangeItems = GetChangedAttributesItems(currentElement.Attributes, pastElement.Attributes);
+                                ICollection<Change.AFAttributeChangeItem> attributeChangeItems = GetChangedAttributesItems(pastElement.Attributes, currentElement.Attributes);
                                 modifiedCache.Add(currentElement);
                                 changeItems.Add(new Change.AFElementChangeItem(currentElement, modification, attributeChangeItems));
                             }
@@ -81,7 +81,7 @@ namespace OSIPIConnector.OSIPIHierarchy
                             if (currentTemplate.UniqueID == pastTemplate.UniqueID)
                             {
                                 modification = "Modified";
-                                ICollection<Change.AFAttributeChangeItem> attributeChangeItems = GetChangedAttributesItems(currentTemplate.Attributes, pastTemplate.Attributes);
+                                ICollection<Change.AFAttributeChangeItem> attributeChangeItems = GetChangedAttributesItems(pastTemplate.Attributes, currentTemplate.Attributes);
                                 modifiedCache.Add(currentTemplate);
                                 changeItems.Add(new Change.AFElementTemplateChangeItem(currentTemplate, modification, attributeChangeItems));
                             }
