@@ -94,14 +94,13 @@ namespace com.quararex.common.utils
         public static long ToJavaTime(DateTime dateTime)
         {
             long result = 0;
-            result = (long)(dateTime - epochUtc).TotalMilliseconds;
+            result = (dateTime.Ticks - epochUtc.Ticks) / TimeSpan.TicksPerMillisecond;
             return result;
         }
 
         public static DateTime ToDateTime(Int64 javaDateTime)
         {
-            DateTime dateTime = new DateTime(javaDateTime * 10000, DateTimeKind.Utc);
-            dateTime = dateTime.AddMilliseconds(epochUtc.Ticks / 10000);
+            DateTime dateTime = new DateTime(javaDateTime * 10000 + epochUtc.Ticks, DateTimeKind.Utc);
             return dateTime;
         }
     }       
