@@ -50,7 +50,7 @@ namespace OSIPIConnector.Tests.Connector
 			{
 				connector.StartBound(platform);
 				platform.Service(Support.Connector.Thing, "Shutdown");
-				Assert.True(connector.Process.WaitForExit(60000), connector.Output);
+				Assert.True(connector.WaitForExit(), connector.Output);
 				Assert.Equal(0, connector.Process.ExitCode);
 			}
 		}
@@ -63,7 +63,7 @@ namespace OSIPIConnector.Tests.Connector
 				connector.Start();
 				if (exits)
 				{
-					Assert.True(connector.Process.WaitForExit(60000), connector.Output);
+					Assert.True(connector.WaitForExit(), connector.Output);
 					Assert.NotEqual(0, connector.Process.ExitCode);
 				}
 				else
@@ -88,7 +88,7 @@ namespace OSIPIConnector.Tests.Connector
 				connector.Stop();
 				File.Delete(Path.Combine(connector.Folder, "osipi.lic"));
 				connector.Start();
-				Assert.True(connector.Process.WaitForExit(60000));
+				Assert.True(connector.WaitForExit());
 				Assert.NotEqual(0, connector.Process.ExitCode);
 				Assert.Contains("Trial license has been already generated", connector.Output);
 			}

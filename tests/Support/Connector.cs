@@ -60,8 +60,16 @@ namespace OSIPIConnector.Tests.Support
 		public int Stop()
 		{
 			Process.Start("kill", "-TERM " + Process.Id).WaitForExit();
-			if (!Process.WaitForExit(30000)) throw new TimeoutException("The connector did not stop: " + Output);
+			if (!WaitForExit()) throw new TimeoutException("The connector did not stop: " + Output);
 			return Process.ExitCode;
+		}
+
+		/// <summary>Waits up to a minute for the end, then for the last of its output.</summary>
+		public bool WaitForExit()
+		{
+			if (!Process.WaitForExit(60000)) return false;
+			Process.WaitForExit();
+			return true;
 		}
 
 		public void Dispose()
