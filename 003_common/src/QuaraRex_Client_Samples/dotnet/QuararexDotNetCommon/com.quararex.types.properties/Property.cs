@@ -17,6 +17,7 @@ namespace com.quararex.types.properties
 			: base(propertyDefinition.getBaseType())
 		{
 			_propertyDefinition = propertyDefinition;
+			if (propertyDefinition.hasDefaultValue()) _value = propertyDefinition.getDefaultValue();
 		}
 
 		public Property(BaseTypes baseType)
