@@ -74,7 +74,13 @@ namespace OSIPIConnector.Tests.Support
 
 		public void Dispose()
 		{
-			try { if (Process != null && !Process.HasExited) Process.Kill(true); } catch (Exception) { }
+			try
+			{
+				if (Process != null && !Process.HasExited) Process.Kill(true);
+				Process?.WaitForExit();
+				Directory.Delete(Folder, true);
+			}
+			catch (Exception) { }
 		}
 	}
 }

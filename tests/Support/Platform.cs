@@ -86,7 +86,7 @@ namespace OSIPIConnector.Tests.Support
 
 		public void Dispose()
 		{
-			try { _process.Kill(true); _process.WaitForExit(); } catch (Exception) { }
+			try { _process.Kill(true); _process.WaitForExit(); Directory.Delete(Folder, true); } catch (Exception) { }
 		}
 	}
 }
