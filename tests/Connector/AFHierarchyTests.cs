@@ -15,19 +15,13 @@ namespace OSIPIConnector.Tests.Connector
 		private const string Trip = "f1000000-0000-0000-0000-000000000001";
 
 		/// <summary>One platform and connector on the sample data, with a database whose name is no folder name.</summary>
-		public sealed class Started : IDisposable
+		public sealed class Started : ConnectorFixture
 		{
-			public readonly Platform Platform = new Platform();
-			public readonly Support.Connector Connector;
-
 			public Started()
 			{
-				Connector = new Support.Connector(Platform);
 				EditData(Connector, af => ((JArray)af["afSystems"][0]["databases"]).Add(JObject.Parse("{'name':'North/South','elements':[{'name':'X'}]}")));
 				Connector.StartBound(Platform);
 			}
-
-			public void Dispose() { Connector.Dispose(); Platform.Dispose(); }
 		}
 
 		private readonly Started _s;
@@ -44,9 +38,7 @@ namespace OSIPIConnector.Tests.Connector
 
 		private static JArray Rows(Platform platform, string service, object args)
 		{
-			var (status, body) = platform.Service(Support.Connector.Thing, service, JObject.FromObject(args).ToString());
-			Assert.True(status == HttpStatusCode.OK, service + ": " + status + " " + body);
-			return (JArray)JObject.Parse(body)["rows"];
+			return platform.Rows(Support.Connector.Thing, service, JObject.FromObject(args).ToString());
 		}
 
 		private JArray Rows(string service, object args) { return Rows(_s.Platform, service, args); }

@@ -9,15 +9,12 @@ using Xunit;
 namespace OSIPIConnector.Tests.Connector
 {
 	/// <summary>One platform and connector, on the data below, for the attribute edit, PI point and history services.</summary>
-	public sealed class PointDataFixture : IDisposable
+	public sealed class PointDataFixture : ConnectorFixture
 	{
 		public const string E = "e0000000-0000-0000-0000-000000000001";
-		public readonly Platform Platform = new Platform();
-		public readonly Support.Connector Connector;
 
 		public PointDataFixture()
 		{
-			Connector = new Support.Connector(Platform);
 			File.WriteAllText(Path.Combine(Connector.Folder, "afdata.json"), ("{'piServers':[{'name':'PISRV01','points':["
 				+ "{'name':'h.temp','id':1,'pointType':'Float64','values':[['2024-06-01T00:00:00Z',10],['2024-06-01T01:00:00Z',20],['2024-06-01T02:00:00Z','Shutdown'],['2024-06-01T03:00:00Z',40],['2024-06-01T04:00:00Z',30]]},"
 				+ "{'name':'h.level','id':2,'pointType':'Float64','values':[['2024-06-01T00:00:00Z',2],['2024-06-01T06:00:00Z',3.5],['2024-06-01T12:00:00Z',3]]},"
@@ -28,12 +25,6 @@ namespace OSIPIConnector.Tests.Connector
 			Environment.SetEnvironmentVariable("TZ", "America/New_York"); // the answers must not hang on the connector's time zone
 			try { Connector.StartBound(Platform); }
 			finally { Environment.SetEnvironmentVariable("TZ", null); }
-		}
-
-		public void Dispose()
-		{
-			Connector.Dispose();
-			Platform.Dispose();
 		}
 	}
 
@@ -50,9 +41,7 @@ namespace OSIPIConnector.Tests.Connector
 		/// <summary>Calls a service as a platform user does (JSON written with ' for "); the result rows when it answers 200.</summary>
 		private JArray Call(string service, string json, HttpStatusCode status = HttpStatusCode.OK)
 		{
-			var (code, body) = _f.Platform.Service(Support.Connector.Thing, service, json.Replace('\'', '"'));
-			Assert.True(code == status, service + ": " + code + " " + body);
-			return code == HttpStatusCode.OK ? (JArray)JObject.Parse(body)["rows"] : null;
+			return _f.Platform.Rows(Support.Connector.Thing, service, json.Replace('\'', '"'), status);
 		}
 
 		/// <summary>An INFOTABLE parameter of STRING fields, its data shape as a user writes it (no descriptions).</summary>

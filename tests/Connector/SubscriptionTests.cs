@@ -10,14 +10,11 @@ using Xunit;
 namespace OSIPIConnector.Tests.Connector
 {
 	/// <summary>One connector for the class: started once with the defaults, then restarted with writes disabled and a 1 s scan rate.</summary>
-	public sealed class SubscribedConnector : IDisposable
+	public sealed class SubscribedConnector : ConnectorFixture
 	{
-		public readonly Platform Platform = new Platform();
-		public readonly Support.Connector Connector;
-
 		public SubscribedConnector()
 		{
-			Connector = new Support.Connector(Platform).StartBound(Platform);
+			Connector.StartBound(Platform);
 			Platform.Wait(() => Platform.Output.Contains("write permissions of OSIPIThing: writes enabled"), "the write permissions");
 			Connector.Stop();
 			JObject config = JObject.Parse(File.ReadAllText(Config));
@@ -28,12 +25,6 @@ namespace OSIPIConnector.Tests.Connector
 		}
 
 		public string Config { get { return Path.Combine(Connector.Folder, "OSIPIConnector.config"); } }
-
-		public void Dispose()
-		{
-			Connector.Dispose();
-			Platform.Dispose();
-		}
 	}
 
 	public class SubscriptionTests : IClassFixture<SubscribedConnector>

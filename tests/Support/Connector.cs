@@ -83,4 +83,22 @@ namespace OSIPIConnector.Tests.Support
 			catch (Exception) { }
 		}
 	}
+
+	/// <summary>A platform and a connector shared by the tests of one class; the derived fixture prepares and starts the connector.</summary>
+	public abstract class ConnectorFixture : IDisposable
+	{
+		public readonly Platform Platform = new Platform();
+		public readonly Connector Connector;
+
+		protected ConnectorFixture()
+		{
+			Connector = new Connector(Platform);
+		}
+
+		public void Dispose()
+		{
+			Connector.Dispose();
+			Platform.Dispose();
+		}
+	}
 }

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -82,6 +83,14 @@ namespace OSIPIConnector.Tests.Support
 		public (HttpStatusCode Status, string Body) Service(string thing, string service, string json = "{}", string key = Key)
 		{
 			return Send(HttpMethod.Post, "/Quararex/Things/" + thing + "/Services/" + service, json, key);
+		}
+
+		/// <summary>Calls a service that must answer the given status; its result rows when that is 200.</summary>
+		public JArray Rows(string thing, string service, string json, HttpStatusCode status = HttpStatusCode.OK)
+		{
+			var (code, body) = Service(thing, service, json);
+			Assert.True(code == status, service + ": " + code + " " + body);
+			return code == HttpStatusCode.OK ? (JArray)JObject.Parse(body)["rows"] : null;
 		}
 
 		public void Dispose()
