@@ -174,7 +174,7 @@ namespace com.quararex.types
 
 		public static IPrimitiveType GetDefault(BaseTypes baseType)
 		{
-			if (baseType == STRING || isStringBaseType(baseType)) return new StringPrimitive("");
+			if (isStringBaseType(baseType)) return new StringPrimitive("");
 			if (baseType == NUMBER) return new NumberPrimitive(0.0);
 			if (baseType == INTEGER) return new IntegerPrimitive(0);
 			if (baseType == BOOLEAN) return new BooleanPrimitive(false);
