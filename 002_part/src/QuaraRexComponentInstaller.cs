@@ -69,7 +69,7 @@ namespace com.quararex.osipi
             string endpoint = "/Quararex/Resources/EntityServices/Services/CreateThing";
             string thingTemplateName = "OSIPITemplate";
             string jsonPayload = "{\"name\":\"" + thingName + "\",\"description\":\"\",\"thingTemplateName\":\"" + thingTemplateName + "\"}";
-            InvokeQuaraRexService(endpoint, jsonPayload);
+            InvokeQuaraRexService(endpoint, jsonPayload).Close();
             #endregion
         }
 
@@ -81,7 +81,7 @@ namespace com.quararex.osipi
             #region Service Request
 
             string endpoint = "/Quararex/Things/" + thingName + "/Services/EnableThing";
-            HttpWebResponse httpWebResponse = InvokeQuaraRexService(endpoint);
+            using HttpWebResponse httpWebResponse = InvokeQuaraRexService(endpoint);
             if (httpWebResponse.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 return true;
@@ -101,7 +101,7 @@ namespace com.quararex.osipi
             #region Service Request
 
             string endpoint = "/Quararex/Things/" + thingName + "/Services/RestartThing";
-            InvokeQuaraRexService(endpoint);
+            InvokeQuaraRexService(endpoint).Close();
             #endregion
         }
 
@@ -113,7 +113,7 @@ namespace com.quararex.osipi
             #region Service Request
             string endpoint = "/Quararex/Resources/EntityServices/Services/DeleteThing";
             string jsonPayload = "{\"name\":\"" + thingName + "\"}";
-            InvokeQuaraRexService(endpoint, jsonPayload);
+            InvokeQuaraRexService(endpoint, jsonPayload).Close();
             #endregion
         }
 

@@ -12,7 +12,7 @@ namespace OSIPIConnector.Tests.Client
 {
 	public class ContentLoaderExampleTests
 	{
-		/// <summary>A local web site: GET /text, GET /json, and POST /echo answering what was posted.</summary>
+		/// <summary>A local web site: GET /text, GET /json, POST /type answering the posted content type, and POST /echo answering what was posted.</summary>
 		private static HttpListener Site(int port)
 		{
 			HttpListener listener = new HttpListener();
@@ -27,6 +27,7 @@ namespace OSIPIConnector.Tests.Client
 					string body = new StreamReader(context.Request.InputStream).ReadToEnd();
 					string answer = context.Request.Url.AbsolutePath == "/text" ? "hello from the site"
 						: context.Request.Url.AbsolutePath == "/json" ? "{\"pump\":\"P1\",\"flow\":12.5}"
+						: context.Request.Url.AbsolutePath == "/type" ? context.Request.ContentType ?? "none"
 						: "{\"echo\":" + body + "}";
 					byte[] bytes = Encoding.UTF8.GetBytes(answer);
 					try { context.Response.OutputStream.Write(bytes, 0, bytes.Length); context.Response.Close(); } catch (Exception) { }
@@ -57,6 +58,11 @@ namespace OSIPIConnector.Tests.Client
 
 					var posted = platform.Service("Loader", "PostJSON", "{\"url\":\"" + site + "/echo\",\"content\":{\"level\":3}}");
 					Assert.Equal(3, (int)JObject.Parse(posted.Body)["rows"][0]["result"]["echo"]["level"]);
+
+					var binary = platform.Service("Loader", "PostBinary", "{\"url\":\"" + site + "/echo\",\"content\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes("7")) + "\"}");
+					Assert.Equal("{\"echo\":7}", Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(binary.Body)["rows"][0]["result"])));
+					var image = platform.Service("Loader", "PostImage", "{\"url\":\"" + site + "/type\",\"content\":\"iVBORw0=\",\"mimeType\":\"image/png\"}");
+					Assert.Equal("image/png", Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(image.Body)["rows"][0]["result"])));
 
 					var failed = platform.Service("Loader", "GetText", "{\"url\":\"http://127.0.0.1:" + Platform.FreePort() + "/none\",\"timeout\":5}");
 					Assert.Equal(HttpStatusCode.InternalServerError, failed.Status);

@@ -602,12 +602,19 @@ namespace com.quararex.osipi
         }
 
         /// <summary>
-        /// Converts the pipoint name to a valid quararex property name. 
+        /// Finds the property name configured for the pipoint, else converts the pipoint name to a valid quararex property name. 
         /// </summary>
         /// <param name="pipointName"></param>
         /// <returns></returns>
         private string GetPropertyNameFromPIPointName(string piPointName)
         {
+            foreach (ValueCollection row in (List<ValueCollection>)_OSIConfig.OSIPIPointConfigTable.getRows())
+            {
+                if (string.Equals(row.getStringValue("Source"), piPointName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return row.getStringValue("name");
+                }
+            }
             return piPointName.Replace(".", "_").Replace(":", "_").Replace(" ", "_").Replace("/", "_");
         }
 
@@ -1758,8 +1765,8 @@ namespace com.quararex.osipi
                 {
                     foreach (OSIsoft.AF.Asset.AFAttribute attr in elem.Attributes)
                     {
-                        var sanitizedName = System.Text.RegularExpressions.Regex.Replace(attr.Name, "/[^a - zA - Z0 - 9]", "");
-                        if (attr.Name == attrNameSanitized)
+                        var sanitizedName = System.Text.RegularExpressions.Regex.Replace(attr.Name, "[^a-zA-Z0-9]", "");
+                        if (sanitizedName == attrNameSanitized)
                         {
                             switch (attr.Type.Name)
                             {
@@ -2161,6 +2168,7 @@ namespace com.quararex.osipi
                 attr.DataReferencePlugIn = OSIsoft.AF.Asset.AFDataReference.GetPIPointDataReference(_piSystem);
 
                 attr.ConfigString = "\\\\%Server%\\" + pointName + ";ReadOnly=false";
+                elem.Database.CheckIn();
 
             }
             catch (Exception e)

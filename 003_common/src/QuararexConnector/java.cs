@@ -28,10 +28,7 @@ namespace com.quararex.java {
         public bool compareAndSet(int expect, int update) {
             bool retVal = false;
             lock (_lockObject) {
-                if (this._value == expect) {
-                    System.Threading.Interlocked.Exchange(ref this._value, update);
-                    retVal = true;
-                }
+                retVal = System.Threading.Interlocked.CompareExchange(ref this._value, update, expect) == expect;
             }
             return retVal;
         }

@@ -26,7 +26,7 @@ namespace com.quararex.dotnet.common
             Boolean running = false;
             if( _thread != null )
             {
-                running = _thread.ThreadState == ThreadState.Running;
+                running = _thread.IsAlive;
             }
 
             return running;

@@ -169,19 +169,19 @@ namespace com.quararex.types.primitives.structs
             JValue jvalue = (JValue)props.GetValue(LATITUDE);
             if (jvalue != null)
             {
-                lat = (double)jvalue.Value;
+                lat = (double)jvalue;
             }
 
             jvalue = (JValue)props.GetValue(LONGITUDE);
             if (jvalue != null)
             {
-                lon = (double)jvalue.Value;
+                lon = (double)jvalue;
             }
 
             jvalue = (JValue)props.GetValue(ELEVATION);
             if (jvalue != null)
             {
-                elev = (double)jvalue.Value;
+                elev = (double)jvalue;
             }
 
             value.setLatitude(lat);
@@ -235,11 +235,11 @@ namespace com.quararex.types.primitives.structs
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
-            sb.Append(latitude);
+            sb.Append(latitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
             sb.Append(",");
-            sb.Append(longitude);
+            sb.Append(longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
             sb.Append(",");
-            sb.Append(elevation);
+            sb.Append(elevation.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             return sb.ToString();
         }
@@ -247,9 +247,9 @@ namespace com.quararex.types.primitives.structs
         public String toShortString()
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.Append(latitude);
+            sb.Append(latitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
             sb.Append(",");
-            sb.Append(longitude);
+            sb.Append(longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
             return sb.ToString();
         }
 
@@ -270,11 +270,11 @@ namespace com.quararex.types.primitives.structs
             if (value != null)
             {
                 string[] tokens = value.Split(",".ToCharArray());
-                result.latitude = Double.Parse(tokens[0]);
-                result.longitude = Double.Parse(tokens[1]);                
+                result.latitude = Double.Parse(tokens[0], System.Globalization.CultureInfo.InvariantCulture);
+                result.longitude = Double.Parse(tokens[1], System.Globalization.CultureInfo.InvariantCulture);                
                 if (tokens.Length > 2)
                 {
-                    result.elevation = Double.Parse(tokens[2]);
+                    result.elevation = Double.Parse(tokens[2], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
 

@@ -93,7 +93,7 @@ namespace com.quararex.types.primitives
             }
             else if (data is string)
             {
-                return new NumberPrimitive(Double.Parse((string)data));
+                return new NumberPrimitive(Double.Parse((string)data, System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (data is XmlDocument)
             {
@@ -122,12 +122,12 @@ namespace com.quararex.types.primitives
 
         public string getStringValue()
         {
-            return _value.ToString();
+            return _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static NumberPrimitive convertFromXML(XmlElement content)
         {
-            return new NumberPrimitive(Double.Parse(XMLUtilities.getNodeValue(content)));
+            return new NumberPrimitive(Double.Parse(XMLUtilities.getNodeValue(content), System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public XmlNode convertToXML(XmlElement parent)

@@ -73,7 +73,7 @@ namespace com.quararex.types.primitives
 
         public int CompareTo(object value)
         {
-            return string.Compare(getTypedValue(), (string)value, true);
+            return string.Compare(getTypedValue(), value is StringPrimitive ? ((StringPrimitive)value).getTypedValue() : (string)value, true);
         }
 
         public int compare(StringPrimitive v1, StringPrimitive v2)

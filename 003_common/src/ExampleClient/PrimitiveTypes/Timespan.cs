@@ -223,8 +223,8 @@ namespace com.quararex.types.primitives.structs
 		public static Timespan fromMap(Dictionary<String, Object> props)
 		{
 			Timespan result = new Timespan();
-            Object tsStart = props[START];
-            Object tsEnd = props[END];
+            Object tsStart = props.GetValueOrDefault(START);
+            Object tsEnd = props.GetValueOrDefault(END);
 
             if (tsStart is DateTime)
             {
@@ -232,7 +232,7 @@ namespace com.quararex.types.primitives.structs
             }
             if (tsStart is long)
             {
-                result.setStart(new DateTime((long)tsStart));
+                result.setStart(DateUtilities.ToDateTime((long)tsStart));
             }
             if (tsEnd is DateTime)
             {
@@ -240,7 +240,7 @@ namespace com.quararex.types.primitives.structs
             }
             if (tsEnd is long)
             {
-                result.setEnd(new DateTime((long)tsEnd));
+                result.setEnd(DateUtilities.ToDateTime((long)tsEnd));
             }
 			result.setPeriod((String)props[PERIOD]);
 			return result;
@@ -254,8 +254,8 @@ namespace com.quararex.types.primitives.structs
         public static Timespan fromJSON(JObject props)
         {
             Timespan result = new Timespan();
-            Object tsStart = ((JValue)props[START]).Value;
-            Object tsEnd = ((JValue)props[END]).Value;
+            Object tsStart = ((JValue)props[START])?.Value;
+            Object tsEnd = ((JValue)props[END])?.Value;
 
 
             if (tsStart != null)
@@ -266,7 +266,7 @@ namespace com.quararex.types.primitives.structs
                 }
                 if (tsStart is long)
                 {
-                    result.setStart(new DateTime((long)tsStart));
+                    result.setStart(DateUtilities.ToDateTime((long)tsStart));
                 }
             }
             if (tsEnd != null)
@@ -277,7 +277,7 @@ namespace com.quararex.types.primitives.structs
                 }
                 if (tsEnd is long)
                 {
-                    result.setEnd(new DateTime((long)tsEnd));
+                    result.setEnd(DateUtilities.ToDateTime((long)tsEnd));
                 }
             }
 
@@ -337,7 +337,7 @@ namespace com.quararex.types.primitives.structs
                     return -1;
                 }
             }
-            else
+            else if (v2.getPeriod() != null)
             {
                 return -1;
             }
@@ -358,7 +358,7 @@ namespace com.quararex.types.primitives.structs
                     return -1;
                 }
             }
-            else
+            else if (v2.getStart() != null)
             {
                 return -1;
             }
@@ -379,7 +379,7 @@ namespace com.quararex.types.primitives.structs
                     return -1;
                 }
             }
-            else
+            else if (v2.getEnd() != null)
             {
                 return -1;
             }

@@ -71,7 +71,7 @@ namespace com.quararex.communications.common
 
             String data = Encoding.UTF8.GetString(bytes);
 
-            String[] splits = data.Split(':');
+            String[] splits = data.Split(':', 2);
             if (splits.Length == 2)
             {
                 userId = splits[0];
@@ -174,7 +174,7 @@ namespace com.quararex.communications.common
             foreach (var kvp in _claims)
             {
                 String k = kvp.Key;
-                String v = kvp.Value;
+                String v = kvp.Key.Equals(RESTAPIConstants.PARAM_PASSWORD) ? "********" : kvp.Value;
                 ots.append(k, v);
             }
             return ots.ToString();

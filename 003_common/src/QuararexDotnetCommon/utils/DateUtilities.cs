@@ -94,7 +94,7 @@ namespace com.quararex.common.utils
         public static long ToJavaTime(DateTime dateTime)
         {
             long result = 0;
-            result = (dateTime.Ticks - epochUtc.Ticks) / TimeSpan.TicksPerMillisecond;
+            result = ((dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime).Ticks - epochUtc.Ticks) / TimeSpan.TicksPerMillisecond;
             return result;
         }
 

@@ -187,10 +187,12 @@ namespace com.quararex.common.utils
         {
             int bufSize = 1024 * 8;
             StringBuilder textBuffer = new StringBuilder();
+            Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
             byte[] buf = reader.ReadBytes(bufSize);
             while(buf.Length > 0)
             {
-                textBuffer.Append(System.Text.Encoding.UTF8.GetString(buf));
+                char[] chars = new char[decoder.GetCharCount(buf, 0, buf.Length)];
+                textBuffer.Append(chars, 0, decoder.GetChars(buf, 0, buf.Length, chars, 0));
                 buf = reader.ReadBytes(bufSize);
             }
             if (withClose)

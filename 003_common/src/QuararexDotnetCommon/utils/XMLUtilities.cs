@@ -20,6 +20,7 @@ namespace com.quararex.common.utils
             }
             catch (Exception ex)
             {
+                throw;
             }
 
             return doc;

@@ -168,7 +168,7 @@ namespace com.quararex.types
             result.AppendChild(dataShape);
 
             // serialize out the rows if we have any
-            XmlElement rows = getRows().toXMLTyped(doc, new DataShapeDefinition(), InfoTable.ROWS_ELEMENT_NAME);
+            XmlElement rows = getRows().toXMLTyped(doc, getDataShape(), InfoTable.ROWS_ELEMENT_NAME);
             result.AppendChild(rows);
 
             return result;

@@ -70,7 +70,7 @@ namespace com.quararex.common.logging
         {
             // Format the message as: {Timestamp} [L: {Level}] [T: {Thread}] [U: {User}] [O: {Origin}] {Content}
             StringBuilder message = new StringBuilder();
-            message.AppendFormat(DateTimeColumnFormat, Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fffZ"));
+            message.AppendFormat(DateTimeColumnFormat, Timestamp.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss.fffZ"));
             message.Append(" ");
             message.Append(String.Format(LevelColumnFormat, Level));
             message.Append(" ");

@@ -70,7 +70,7 @@ namespace com.quararex.types.primitives
 
 		/// Gets the serialized value of this primitive instance as a JSON element.
 		public JToken getJSONSerializedValue() {
-			return new JValue(_timespan.toMap());
+			return JObject.FromObject(_timespan.toMap());
 		}
 
 		/// The starting time of the timespan

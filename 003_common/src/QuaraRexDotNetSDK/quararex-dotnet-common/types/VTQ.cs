@@ -246,7 +246,7 @@ namespace com.quararex.types.primitives.structs {
 		/// Tostring implementation
 		public override String ToString() {
 			StringBuilder value = new StringBuilder();
-			value.Append(getValue().getStringValue());
+			value.Append(getValue() != null ? getValue().getStringValue() : "");
 			value.Append(",");
 			value.Append(DateUtilities.formatDateTime(getTime()));
 			value.Append(",");

@@ -130,7 +130,7 @@ namespace com.quararex.metadata
 			newVal.setName(this.getName());
 			newVal.setDescription(this.getDescription());
 			newVal.setCategory(this.getCategory());
-			newVal.setAspects(this.getAspects());
+			newVal.setAspects((AspectCollection)this.getAspects().Clone());
 			newVal.setSourceName(this.getSourceName());
 			newVal.setSourceType(this.getSourceType());
 			newVal.setOpen(this.isOpen());

@@ -245,7 +245,7 @@ namespace com.quararex.metadata
             JObject pds = getPropertyDefinitions().toJSON();
             result.Add("propertyDefinitions", pds);
 
-            JObject sds = getPublicServiceDefinitions().toJSON();
+            JObject sds = isExport ? getServiceDefinitions().toJSONExport() : getPublicServiceDefinitions().toJSON();
             result.Add("serviceDefinitions", sds);
 
             JObject eds = getEventDefinitions().toJSON();

@@ -140,6 +140,10 @@ namespace com.quararex.types.properties.collections
 			lock (_lock) {
 				foreach (String key in updates.Keys) {
 					updatesList = updates[key];
+					if (this.ContainsKey(key)) {
+						this[key].replaceInQueue(updatesList);
+						continue;
+					}
 					foreach (PropertyValue pv in updatesList) {
 						if (StorageType == MessageStoreConfiguration.StoreType.FOLD) {
 							this.queuePropertyUpdate(pv);

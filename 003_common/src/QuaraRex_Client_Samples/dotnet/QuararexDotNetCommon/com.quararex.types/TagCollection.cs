@@ -312,7 +312,9 @@ namespace com.quararex.types
 
         public Object Clone()
         {
-            return this;
+            TagCollection clone = new TagCollection();
+            clone.AddRange(this);
+            return clone;
         }
 
         public static Boolean areEquivalent(TagCollection t1, TagCollection t2)

@@ -366,6 +366,7 @@ namespace com.quararex.common.utils
 			if (content != null)
 			{
 				req.Method = "POST";
+				req.ContentType = mimeType;
 				
 				Stream requestStream = req.GetRequestStream();
 				using (requestStream)
@@ -503,7 +504,7 @@ namespace com.quararex.common.utils
 			Stream responseStream = res.GetResponseStream();
 			using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 			{
-				streamReader.ReadToEnd();
+				response = XMLUtilities.createDocument(streamReader.ReadToEnd());
 			}
 			res.Close();
 			if (withCookies)
@@ -645,7 +646,7 @@ namespace com.quararex.common.utils
 			Stream responseStream = res.GetResponseStream();
 			using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
 			{
-				streamReader.ReadToEnd();
+				response = XMLUtilities.createDocument(streamReader.ReadToEnd());
 			}
 			res.Close();
 			if (withCookies)

@@ -453,7 +453,12 @@ namespace com.quararex.communications.client
 				MaxConnectDelay = MaxConnectDelay,
 				MaxMessages = MaxMessages,
 				SocketReadTimeout = SocketReadTimeout,
-				ThrowOnOfflineMesssageSave = ThrowOnOfflineMesssageSave
+				ThrowOnOfflineMesssageSave = ThrowOnOfflineMesssageSave,
+				IdlePingRate = IdlePingRate,
+				Name = Name,
+				_type = _type,
+				MaxMsgHandlerThreadCount = MaxMsgHandlerThreadCount,
+				MaxApiTaskerThreadCount = MaxApiTaskerThreadCount
 			};
 		}
 	}

@@ -58,6 +58,7 @@ namespace com.quararex.common.utils {
 						}
 				}
 				if (serviceDefinition.getResultType().isEntityDataShape() && entityDataShape != null) {
+					dataShape = dataShape.clone();
 					foreach (FieldDefinition fieldDefinition in entityDataShape.getFields().Values) {
 						dataShape.addFieldDefinition(fieldDefinition);
 					}
@@ -158,7 +159,7 @@ namespace com.quararex.common.utils {
 				depth = originalDepth;
 			}
 			json.Add("fieldDefinitions", fields);
-			return infotable;
+			return new InfoTable(DataShapeDefinition.fromJSON(json));
 		}
 		public static XmlElement toXMLSimpleMetadata(IDataShapeDefinitionProvider dataShapeProvider, EventDefinition eventDefinition, XmlDocument doc, String name) {
 			XmlElement element = doc.CreateElement(name);

@@ -298,7 +298,7 @@ namespace com.quararex.communications.client.things
         }
 
         [QuararexServiceDefinition(name="PostImage", description="Load Image content from a URL via HTTP POST" ,category="Image")]
-        [return: QuararexServiceResult( name="result", description="Loaded content as JSON Object", baseType="JSON" )]
+        [return: QuararexServiceResult( name="result", description="Loaded content as an image primitive", baseType="IMAGE" )]
         public byte[] PostImage(
             [QuararexServiceParameter( name="url", description="URL to load", baseType="STRING" )] string url,
             [QuararexServiceParameter( name="content", description="Posted content as image", baseType="IMAGE" )] byte[] content,
@@ -321,7 +321,7 @@ namespace com.quararex.communications.client.things
         }
 
         [QuararexServiceDefinition(name="PostBinary", description="Load binary content from a URL via HTTP POST", category="Binary")]
-        [return: QuararexServiceResult( name="result", description="Loaded content as JSON Object", baseType="JSON" )]
+        [return: QuararexServiceResult( name="result", description="Loaded content as an blob/binary primitive", baseType="BLOB" )]
         public byte[] PostBinary(
             [QuararexServiceParameter( name="url", description="URL to load", baseType="STRING" )] string url,
             [QuararexServiceParameter( name="content", description="Posted content as image", baseType="BLOB" )] byte[] content,
@@ -412,7 +412,7 @@ namespace com.quararex.communications.client.things
         }
 
         [QuararexServiceDefinition(name="PutBinary", description="Load binary content from a URL via HTTP PUT", category="Binary")]
-        [return: QuararexServiceResult( name="result", description="Loaded content as JSON Object", baseType="JSON" )]
+        [return: QuararexServiceResult( name="result", description="Loaded content as an blob/binary primitive", baseType="BLOB" )]
         public byte[] PutBinary(
             [QuararexServiceParameter( name="url", description="URL to load", baseType="STRING" )] string url,
             [QuararexServiceParameter( name="content", description="Posted content as image", baseType="BLOB" )] byte[] content,

@@ -185,6 +185,8 @@ namespace com.quararex.common.utils
             	writeJSONObjectToGenerator((JObject)value, generator);
             } else if (value is JArray) {
                 writeJSONArrayToGenerator((JArray)value, generator);
+            } else if (value is JValue) {
+                ((JValue)value).WriteTo(generator);
             } else if (value is String) {
                 generator.WriteValue((String)value);
             } else if (value is Int32) {
