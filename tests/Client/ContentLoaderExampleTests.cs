@@ -12,7 +12,7 @@ namespace OSIPIConnector.Tests.Client
 {
 	public class ContentLoaderExampleTests
 	{
-		/// <summary>A local web site: GET /text, GET /json, POST /type answering the posted content type, and POST /echo answering what was posted.</summary>
+		/// <summary>A local web site: GET /text, GET /json, POST /type answering the posted content type, POST /xml answering the posted body, and POST /echo answering it as JSON.</summary>
 		private static HttpListener Site(int port)
 		{
 			HttpListener listener = new HttpListener();
@@ -28,6 +28,7 @@ namespace OSIPIConnector.Tests.Client
 					string answer = context.Request.Url.AbsolutePath == "/text" ? "hello from the site"
 						: context.Request.Url.AbsolutePath == "/json" ? "{\"pump\":\"P1\",\"flow\":12.5}"
 						: context.Request.Url.AbsolutePath == "/type" ? context.Request.ContentType ?? "none"
+						: context.Request.Url.AbsolutePath == "/xml" ? body
 						: "{\"echo\":" + body + "}";
 					byte[] bytes = Encoding.UTF8.GetBytes(answer);
 					try { context.Response.OutputStream.Write(bytes, 0, bytes.Length); context.Response.Close(); } catch (Exception) { }
@@ -61,6 +62,11 @@ namespace OSIPIConnector.Tests.Client
 
 					var binary = platform.Service("Loader", "PostBinary", "{\"url\":\"" + site + "/echo\",\"content\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes("7")) + "\"}");
 					Assert.Equal("{\"echo\":7}", Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(binary.Body)["rows"][0]["result"])));
+					foreach (string service in new[] { "PostXML", "PutXML" })
+					{
+						var xml = platform.Service("Loader", service, "{\"url\":\"" + site + "/xml\",\"content\":\"<level>3</level>\"}");
+						Assert.Equal("<level>3</level>", (string)JObject.Parse(xml.Body)["rows"][0]["result"]);
+					}
 					var image = platform.Service("Loader", "PostImage", "{\"url\":\"" + site + "/type\",\"content\":\"iVBORw0=\",\"mimeType\":\"image/png\"}");
 					Assert.Equal("image/png", Encoding.UTF8.GetString(Convert.FromBase64String((string)JObject.Parse(image.Body)["rows"][0]["result"])));
 

@@ -21,7 +21,7 @@ namespace OSIPIConnector.Tests.Connector
 				+ "{'name':'a.flow','id':3,'pointType':'Float64','values':[['2024-06-01T00:00:00Z',5]]},{'name':'a.count','id':4,'pointType':'Int32','values':[['2024-06-01T00:00:00Z',7]]}]}],"
 				+ "'afSystems':[{'name':'AFSRV01','uoms':['m','kW'],'databases':[{'name':'Plant','elementTemplates':[{'name':'Pump','attributeTemplates':[{'name':'Flow','type':'Double','uom':'m'}]}],"
 				+ "'elements':[{'id':'" + E + "','name':'P1','template':'Pump','attributes':[{'name':'Flow','point':'a.flow'},{'name':'Model','type':'String','value':'X1'},"
-				+ "{'name':'Installed','type':'DateTime','value':'2020-01-01T00:00:00Z'},{'name':'Power','type':'Single','uom':'kW','value':7.5},{'name':'Level','point':'h.level'}]}]}]}]}").Replace('\'', '"'));
+				+ "{'name':'Installed','type':'DateTime','value':'2020-01-01T00:00:00Z'},{'name':'Power','type':'Single','uom':'kW','value':7.5},{'name':'Level','point':'h.level'},{'name':'Max Speed','type':'Int32','value':1450}]}]}]}]}").Replace('\'', '"'));
 			Environment.SetEnvironmentVariable("TZ", "America/New_York"); // the answers must not hang on the connector's time zone
 			try { Connector.StartBound(Platform); }
 			finally { Environment.SetEnvironmentVariable("TZ", null); }
@@ -71,12 +71,13 @@ namespace OSIPIConnector.Tests.Connector
 			Assert.True((bool)Call("CheckIFAttributeHasTemplate", "{'uniqueID':'" + E + "','afAttributeInfoTable':" + Table("name", "{'name':'Flow'}") + "}")[0]["result"]);
 			Assert.False((bool)Call("CheckIFAttributeHasTemplate", "{'uniqueID':'" + E + "','afAttributeInfoTable':" + Table("name", "{'name':'Power'}") + "}")[0]["result"]);
 			Call("UpdateAFAttributeValue", "{'uniqueID':'" + E + "','attrNameSanitized':'Power','attrValue':'8.5'}");
+			Call("UpdateAFAttributeValue", "{'uniqueID':'" + E + "','attrNameSanitized':'MaxSpeed','attrValue':'1500'}");
 			Call("UpdateAttributeValue", "{'attributeName':'Installed','ElementUniqueId':'" + E + "','valueAsDate':'2024-01-02T03:04:05Z'}");
 			Call("UpdateAttributeValue", "{'attributeName':'Flow','ElementUniqueId':'" + E + "','valueAsNumber':6}");
 			Call("CreateAttributeFromPIPoint", "{'attributeName':'Count','ElementUniqueId':'" + E + "','pointName':'a.count','uom':'m'}");
 
 			Assert.Equal("Maker model", (string)Attribute("Model")["description"]);
-			Assert.Equal("X2 8.5 6 7", string.Join(" ", new[] { "Model", "Power", "Flow", "Count" }.Select(n => (string)Attribute(n)["value"])));
+			Assert.Equal("X2 8.5 6 7 1500", string.Join(" ", new[] { "Model", "Power", "Flow", "Count", "Max Speed" }.Select(n => (string)Attribute(n)["value"])));
 			Assert.Contains("2024", (string)Attribute("Installed")["value"]);
 			Assert.Equal("m", (string)Attribute("Count")["uom"]);
 			Assert.Equal(new[] { "m", "kW" }, Call("GetDefaultUoMs", "{}").Select(r => (string)r["item"]));

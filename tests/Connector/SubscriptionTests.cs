@@ -71,12 +71,13 @@ namespace OSIPIConnector.Tests.Connector
 		[Fact]
 		public void SubscribedPointsArePushedKeptAndSurviveARestart()
 		{
-			Assert.Equal(HttpStatusCode.OK, Points("AddPIPointsForSubscription", Point("sinusoid", "sinusoid") + "," + Point("BA_LEVEL_1", "BA:LEVEL.1")).Status);
-			foreach (string name in new[] { "sinusoid", "BA_LEVEL_1" })
+			string phase = """{"name":"Phase","Source":"BA:PHASE.1","BaseType":"STRING","SourceType":"System.String"}""";
+			Assert.Equal(HttpStatusCode.OK, Points("AddPIPointsForSubscription", Point("sinusoid", "sinusoid") + "," + Point("BA_LEVEL_1", "BA:LEVEL.1") + "," + phase).Status);
+			foreach (string name in new[] { "sinusoid", "BA_LEVEL_1", "Phase" })
 			{
 				Assert.Equal(HttpStatusCode.OK, Call("SetRemotePropertyBinding", $$"""{"propertyName":"{{name}}"}""").Status);
 			}
-			Platform.Wait(() => (double?)Properties()["sinusoid"] == 25.0 && (double?)Properties()["BA_LEVEL_1"] == 3.0, "the current values", 10);
+			Platform.Wait(() => (double?)Properties()["sinusoid"] == 25.0 && (double?)Properties()["BA_LEVEL_1"] == 3.0 && (string)Properties()["Phase"] == "Phase3", "the current values", 10);
 			Assert.Empty(new[] { "sinusoid", "BA_LEVEL_1" }.Except(Names(File.ReadAllText(_c.Config), "OSIPIPointSubscriptions")));
 			Assert.Empty(new[] { "sinusoid", "BA_LEVEL_1" }.Except(Names(Call("BrowseSubscribedPIPoints").Body)));
 
