@@ -159,7 +159,8 @@ namespace com.quararex.common.utils {
 				depth = originalDepth;
 			}
 			json.Add("fieldDefinitions", fields);
-			return new InfoTable(DataShapeDefinition.fromJSON(json));
+			infotable.setDataShape(DataShapeDefinition.fromJSON(json));
+			return infotable;
 		}
 		public static XmlElement toXMLSimpleMetadata(IDataShapeDefinitionProvider dataShapeProvider, EventDefinition eventDefinition, XmlDocument doc, String name) {
 			XmlElement element = doc.CreateElement(name);
