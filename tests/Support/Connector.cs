@@ -23,12 +23,12 @@ namespace OSIPIConnector.Tests.Support
 		public Connector(Platform platform)
 		{
 			string configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-			string program = Path.Combine(Repository, "001_OSIPIConnector/bin", configuration, "net10.0");
+			string program = Path.Combine(Repository, "OSIPIConnector/bin", configuration, "net10.0");
 			foreach (string file in Directory.GetFiles(program))
 			{
 				File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
 			}
-			File.Copy(Path.Combine(Repository, "001_OSIPIConnector/trial.aes"), Path.Combine(Folder, "trial.aes"), true);
+			File.Copy(Path.Combine(Repository, "OSIPIConnector/trial.aes"), Path.Combine(Folder, "trial.aes"), true);
 			File.Delete(Path.Combine(Folder, "osipi.lic"));
 			File.Delete(Path.Combine(Folder, "OSIPIConnector.config"));
 			File.WriteAllText(Path.Combine(Folder, "app.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
