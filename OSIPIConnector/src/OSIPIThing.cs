@@ -1295,9 +1295,9 @@ namespace com.quararex.osipi
 
 
             InfoTable t = new InfoTable(getDataShapeDefinition("OSIPI.AFEventFrameDetails"));
-            InfoTable t1 = new InfoTable(getDataShapeDefinition("OSIPI.AFAttributes"));
-            InfoTable t2 = new InfoTable(getDataShapeDefinition("OSIPI.EnumDS"));
-            InfoTable t3 = new InfoTable(getDataShapeDefinition("OSIPI.Comments"));
+            InfoTable customAttributesTable = new InfoTable(getDataShapeDefinition("OSIPI.AFAttributes"));
+            InfoTable enumSetTable = new InfoTable(getDataShapeDefinition("OSIPI.EnumDS"));
+            InfoTable commentsTable = new InfoTable(getDataShapeDefinition("OSIPI.Comments"));
 
             Guid guidTemp = new Guid(uniqueID);
             AFEventFrame eventFrame = AFEventFrame.FindEventFrame(_piSystem, guidTemp);
@@ -1321,7 +1321,7 @@ namespace com.quararex.osipi
                         vc.Add(AF_COMMENTS_MODIFIER, new StringPrimitive(annotation.Modifier.ToString()));
                         vc.Add(AF_COMMENTS_MODIFYDATE, new DatetimePrimitive(annotation.ModifyDate));
                         vc.Add(AF_COMMENTS_VALUE, new StringPrimitive(annotation.Value.ToString()));
-                        t3.addRow(vc);
+                        commentsTable.addRow(vc);
                     }
                 }
 
@@ -1340,7 +1340,7 @@ namespace com.quararex.osipi
                         {
                             ValueCollection vc = new ValueCollection();
                             vc.SetStringValue(ENUM_VALUE, enumValue.Name);
-                            t2.addRow(vc);
+                            enumSetTable.addRow(vc);
 
                         }
                     }
@@ -1370,7 +1370,7 @@ namespace com.quararex.osipi
                             vc.SetStringValue(AFATTRIBUTE_UOM, attr.DefaultUOM);
                             vc.SetStringValue(AFATTRIBUTE_TYPE, valueType);
                             vc.SetStringValue(AFATTRIBUTE_VALUE, valueString);
-                            t1.addRow(vc);
+                            customAttributesTable.addRow(vc);
                         }
                     }
                 }
@@ -1394,9 +1394,9 @@ namespace com.quararex.osipi
             efEntries.Add(AFEVENT_FRAME_SEVERITY, new StringPrimitive(eventFrame.Severity.ToString()));
             efEntries.Add(AFEVENT_FRAME_TEMPLATE, new StringPrimitive(eventFrame.Template.ToString()));
             efEntries.Add(AFEVENT_FRAME_PATH, new StringPrimitive(eventFrame.GetPath()));
-            efEntries.Add(AFEVENT_FRAME_CUSTOM_ATTRIBUTES, new InfoTablePrimitive(t1));
-            efEntries.Add(AFEVENT_FRAME_ENUMSET , new InfoTablePrimitive(t2));
-            efEntries.Add(AFEVENT_FRAME_COMMENTS, new InfoTablePrimitive(t3));
+            efEntries.Add(AFEVENT_FRAME_CUSTOM_ATTRIBUTES, new InfoTablePrimitive(customAttributesTable));
+            efEntries.Add(AFEVENT_FRAME_ENUMSET , new InfoTablePrimitive(enumSetTable));
+            efEntries.Add(AFEVENT_FRAME_COMMENTS, new InfoTablePrimitive(commentsTable));
 
 
             t.addRow(efEntries);
