@@ -694,11 +694,11 @@ namespace com.quararex.osipi
             {
                 foreach (AFElement elem in e.Elements)
                 {
-                    string parentID = string.Empty;
+                    string parentName = string.Empty;
                     AFElement parent = elem.Parent;
                     if (parent != null)
                     {
-                        parentID = elem.Parent.Name;
+                        parentName = elem.Parent.Name;
                     }
 
                     string templateName = string.Empty;
@@ -715,7 +715,7 @@ namespace com.quararex.osipi
                     elements.SetStringValue(AFELEMENT_DESC, elem.Description);
                     elements.SetStringValue(AFELEMENT_TEMPLATE, templateName);
                     elements.SetStringValue(AFELEMENT_CATEGORY, elem.CategoriesString);
-                    elements.SetStringValue(AFELEMENT_TEMPLATEID, parentID);
+                    elements.SetStringValue(AFELEMENT_TEMPLATEID, parentName);
                     elements.SetStringValue(AFELEMENT_UNIQUEID, elem.UniqueID);
                     elements.SetStringValue(AFDATABASE, elem.Database.Name);
                     elements.SetInfoTableValue(AFELEMENT_ATTRIBUTES, attributes);
@@ -764,19 +764,19 @@ namespace com.quararex.osipi
                 {
                     if (string.IsNullOrEmpty(FilterByTopLevelElementName) || FilterByTopLevelElementName == elem.Name)
                     {
-                        string templateName = string.Empty;
+                        string parentName = string.Empty;
                         string parentID = string.Empty;
                         AFElement parent = elem.Parent;
                         if (parent != null)
                         {
-                            templateName = elem.Parent.Name;
+                            parentName = elem.Parent.Name;
                             parentID = elem.Parent.UniqueID;
                         }
 
-                        string elementeTemplateName = string.Empty;
+                        string templateName = string.Empty;
                         OSIsoft.AF.Asset.AFElementTemplate template = elem.Template;
                         if (template != null)
-                            elementeTemplateName = elem.Template.Name;
+                            templateName = elem.Template.Name;
 
                         // handle attributes
                         InfoTable attributes = new InfoTable(getDataShapeDefinition("OSIPI.AFAttributes"));
@@ -805,9 +805,9 @@ namespace com.quararex.osipi
                         ValueCollection elements = new ValueCollection();
                         elements.SetStringValue(AFELEMENT_NAME, elem.Name);
                         elements.SetStringValue(AFELEMENT_DESC, elem.Description);
-                        elements.SetStringValue(AFELEMENT_TEMPLATE, elementeTemplateName);
+                        elements.SetStringValue(AFELEMENT_TEMPLATE, templateName);
                         elements.SetStringValue(AFELEMENT_CATEGORY, elem.CategoriesString);
-                        elements.SetStringValue(AFELEMENT_TEMPLATEID, templateName);
+                        elements.SetStringValue(AFELEMENT_TEMPLATEID, parentName);
                         elements.SetStringValue(AFELEMENT_PARENTID, parentID);
                         elements.SetStringValue(AFELEMENT_UNIQUEID, elem.UniqueID);
                         elements.SetStringValue(AFDATABASE, elem.Database.Name);
@@ -844,19 +844,19 @@ namespace com.quararex.osipi
                 Guid guidTemp = new Guid(elementId);
                 OSIsoft.AF.Asset.AFElement elem = OSIsoft.AF.Asset.AFElement.FindElement(_piSystem, guidTemp);
 
-                string templateName = string.Empty;
+                string parentName = string.Empty;
                 string parentID = string.Empty;
                 AFElement parent = elem.Parent;
                 if (parent != null)
                 {
-                    templateName = elem.Parent.Name;
+                    parentName = elem.Parent.Name;
                     parentID = elem.Parent.UniqueID;
                 }
 
-                string elementeTemplateName = string.Empty;
+                string templateName = string.Empty;
                 OSIsoft.AF.Asset.AFElementTemplate template = elem.Template;
                 if (template != null)
-                    elementeTemplateName = elem.Template.Name;
+                    templateName = elem.Template.Name;
 
                 // handle attributes
                 InfoTable attributes = new InfoTable(getDataShapeDefinition("OSIPI.AFAttributes"));
@@ -905,9 +905,9 @@ namespace com.quararex.osipi
                 ValueCollection elements = new ValueCollection();
                 elements.SetStringValue(AFELEMENT_NAME, elem.Name);
                 elements.SetStringValue(AFELEMENT_DESC, elem.Description);
-                elements.SetStringValue(AFELEMENT_TEMPLATE, elementeTemplateName);
+                elements.SetStringValue(AFELEMENT_TEMPLATE, templateName);
                 elements.SetStringValue(AFELEMENT_CATEGORY, elem.CategoriesString);
-                elements.SetStringValue(AFELEMENT_TEMPLATEID, templateName);
+                elements.SetStringValue(AFELEMENT_TEMPLATEID, parentName);
                 if (elem.Parent != null)
                 {
                     elements.SetStringValue(AFELEMENT_PARENTID, elem.Parent.UniqueID);
@@ -1194,19 +1194,19 @@ namespace com.quararex.osipi
             InfoTable t = new InfoTable(getDataShapeDefinition("OSIPI.AFElements"));
             foreach (AFElement elem in rootElement.Elements)
             {
-                string templateName = string.Empty;
+                string parentName = string.Empty;
                 string parentID = string.Empty;
                 AFElement parent = elem.Parent;
                 if (parent != null)
                 {
-                    templateName = elem.Parent.Name;
+                    parentName = elem.Parent.Name;
                     parentID = elem.Parent.UniqueID;
                 }
 
-                string elementeTemplateName = string.Empty;
+                string templateName = string.Empty;
                 OSIsoft.AF.Asset.AFElementTemplate template = elem.Template;
                 if (template != null)
-                    elementeTemplateName = elem.Template.Name;
+                    templateName = elem.Template.Name;
 
                 // handle attributes
                 InfoTable attributes = new InfoTable(getDataShapeDefinition("OSIPI.AFAttributes"));
@@ -1252,9 +1252,9 @@ namespace com.quararex.osipi
                 ValueCollection elements = new ValueCollection();
                 elements.SetStringValue(AFELEMENT_NAME, elem.Name);
                 elements.SetStringValue(AFELEMENT_DESC, elem.Description);
-                elements.SetStringValue(AFELEMENT_TEMPLATE, elementeTemplateName);
+                elements.SetStringValue(AFELEMENT_TEMPLATE, templateName);
                 elements.SetStringValue(AFELEMENT_CATEGORY, elem.CategoriesString);
-                elements.SetStringValue(AFELEMENT_TEMPLATEID, templateName);
+                elements.SetStringValue(AFELEMENT_TEMPLATEID, parentName);
                 elements.SetStringValue(AFELEMENT_PARENTID, elem.Parent.UniqueID);
                 elements.SetStringValue(AFELEMENT_UNIQUEID, elem.UniqueID);
                 elements.SetStringValue(AFDATABASE, elem.Database.Name);
