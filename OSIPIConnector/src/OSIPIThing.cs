@@ -2214,9 +2214,7 @@ namespace com.quararex.osipi
             var pt = PIPoint.FindPIPoint(_piServer, pointName);
             var psv = pt.CurrentValue();
 
-            double returnValue = Convert.ToDouble(psv.Value);
-
-            return returnValue;
+            return Convert.ToDouble(psv.Value);
         }
 
         [QuararexServiceDefinition(name = "GetDataByCalculationType", description = "Get data for multiple OSIPI points based on the calculation type passed in. ")]
