@@ -101,7 +101,7 @@ namespace com.quararex.metadata
 			double? threshold = this.getAspects().getDoubleAspect(Aspects.ASPECT_DATACHANGETHRESHOLD);
 			if(threshold == null)
 			{
-				threshold = (double?)0.0d;
+				threshold = 0.0d;
 			}
 
 			return (double)threshold;

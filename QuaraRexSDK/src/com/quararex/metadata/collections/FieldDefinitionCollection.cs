@@ -55,7 +55,7 @@ namespace com.quararex.metadata.collections
             JObject jsonObject = (JObject)obj;
             FieldDefinitionCollection collection = new FieldDefinitionCollection();
 
-            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in (JObject)jsonObject)
+            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in jsonObject)
             {
                 FieldDefinition fieldDef = FieldDefinition.fromJSON(pair.Value);
                 collection.Add(fieldDef.getName(), fieldDef);

@@ -190,7 +190,7 @@ namespace com.quararex.metadata.collections
             JObject jsonObject = (JObject)obj;
             PropertyDefinitionCollection collection = new PropertyDefinitionCollection();
 
-            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in (JObject)jsonObject)
+            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in jsonObject)
             {
                 PropertyDefinition propDef = PropertyDefinition.fromJSON((JObject)pair.Value);
                 collection.Add(propDef.getName(), propDef);

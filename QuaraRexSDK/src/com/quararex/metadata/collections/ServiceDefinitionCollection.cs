@@ -54,7 +54,7 @@ namespace com.quararex.metadata.collections
             JObject jsonObject = (JObject)obj;
             ServiceDefinitionCollection collection = new ServiceDefinitionCollection();
 
-            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in (JObject)jsonObject)
+            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in jsonObject)
             {
                 ServiceDefinition serviceDef = ServiceDefinition.fromJSON((JObject)pair.Value);
                 collection.Add(serviceDef.getName(), serviceDef);

@@ -54,7 +54,7 @@ namespace com.quararex.metadata.collections
             JObject jsonObject = (JObject)obj;
             ServiceMappingCollection collection = new ServiceMappingCollection();
 
-            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in (JObject)jsonObject)
+            foreach (System.Collections.Generic.KeyValuePair<string, JToken> pair in jsonObject)
             {
                 ServiceMapping serviceMapping = ServiceMapping.fromJSON((JObject)pair.Value);
                 collection.Add(serviceMapping.getName(), serviceMapping);
