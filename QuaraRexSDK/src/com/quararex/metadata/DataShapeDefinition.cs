@@ -129,8 +129,7 @@ namespace com.quararex.metadata
 
         public DataShapeDefinition toSimpleDataShape()
         {
-            DataShapeDefinition ds = this.clone();
-            return ds;
+            return this.clone();
         }
 
         /*

@@ -186,8 +186,7 @@ namespace com.quararex.metadata
 			bool matches = false;
 			if(getAspects().Keys.SequenceEqual(aspects.Keys))
 			{
-				AspectCollection aspects2 = getAspects();
-				if(aspects2.matches(aspects))
+				if(getAspects().matches(aspects))
 				{
 					matches = true;
 				}
@@ -249,8 +248,7 @@ namespace com.quararex.metadata
 		{
 			if(this.getBaseType() == BaseTypes.INFOTABLE)
 			{
-				bool retValue = this.getAspects().getBooleanAspect(Aspects.ASPECT_ISSTREAMENTRY);
-				return retValue;
+				return this.getAspects().getBooleanAspect(Aspects.ASPECT_ISSTREAMENTRY);
 			}
 			else
 			{
@@ -260,14 +258,12 @@ namespace com.quararex.metadata
 
 		public virtual bool isNullable()
 		{
-			bool retValue = this.getAspects().getBooleanAspect(Aspects.ASPECT_ISNULLABLE);
-			return retValue;
+			return this.getAspects().getBooleanAspect(Aspects.ASPECT_ISNULLABLE);
 		}
 
 		public virtual bool isDeleted()
 		{
-			bool retValue = this.getAspects().getBooleanAspect(Aspects.ASPECT_ISDELETED);
-			return retValue;
+			return this.getAspects().getBooleanAspect(Aspects.ASPECT_ISDELETED);
 		}
 
 		public virtual void setDeleted(bool value)
@@ -279,8 +275,7 @@ namespace com.quararex.metadata
 		{
 			if(this.getBaseType() == BaseTypes.INFOTABLE)
 			{
-				bool retValue = this.getAspects().getBooleanAspect(Aspects.ASPECT_ISDATATABLEENTRY);
-				return retValue;
+				return this.getAspects().getBooleanAspect(Aspects.ASPECT_ISDATATABLEENTRY);
 			}
 			else
 			{
