@@ -47,11 +47,11 @@ namespace OSIPIConnector.OSIPIHierarchy.JSON.Model
         {
             string templateId = string.Empty;
             if (element.Template != null)
-                templateId = ((OSIsoft.AF.AFObject) element.Template).UniqueID;
+                templateId = element.Template.UniqueID;
 
             string parentId = string.Empty;
             if (element.Parent != null)
-                parentId = ((OSIsoft.AF.AFObject) element.Parent).UniqueID;
+                parentId = element.Parent.UniqueID;
 
             ICollection<AFAttributeJson> attributeJsons = new List<AFAttributeJson>();
             foreach (AFAttribute attribute in element.Attributes)
@@ -101,7 +101,7 @@ namespace OSIPIConnector.OSIPIHierarchy.JSON.Model
                 }
             }
 
-            this.UniqueID = ((OSIsoft.AF.AFObject) element).UniqueID;
+            this.UniqueID = element.UniqueID;
             this.Name = element.Name;
             this.Description = element.Description;
             this.Category = element.CategoriesString;
