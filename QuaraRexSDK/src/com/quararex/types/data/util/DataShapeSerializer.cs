@@ -36,10 +36,10 @@ namespace com.quararex.types.data.util
             {
                 FieldDefinition field = orderedFields[i];
 
-                ((BinaryWriter)bw).Write((byte)0x01);
+                bw.Write((byte)0x01);
                 bw.Write(field.getName());
                 bw.Write(field.getDescription());
-                ((BinaryWriter)bw).Write(field.getBaseType().code());
+                bw.Write(field.getBaseType().code());
                 AspectCollection aspects = field.getAspects();
                 int size = aspects.Count;
                 bw.Write((short)size);
@@ -50,7 +50,7 @@ namespace com.quararex.types.data.util
                 }
             }
 
-            ((BinaryWriter)bw).Write((byte)0x00);
+            bw.Write((byte)0x00);
             bw.Flush();
         }
 

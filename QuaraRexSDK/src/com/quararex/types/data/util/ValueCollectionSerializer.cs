@@ -48,12 +48,12 @@ namespace com.quararex.types.data.util
                 }
                 if (value != null)
                 {
-                    ((BinaryWriter)bw).Write(field.getBaseType().code());
+                    bw.Write(field.getBaseType().code());
                     value.writeToStream(dos);
                 }
                 else
                 {
-                    ((BinaryWriter)bw).Write(BaseTypes.NOTHING.code());
+                    bw.Write(BaseTypes.NOTHING.code());
                 }
             }
 
