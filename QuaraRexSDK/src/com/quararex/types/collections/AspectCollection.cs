@@ -157,7 +157,7 @@ namespace com.quararex.types.collections
 
         public void setIntegerAspect(string aspectName, int value)
         {
-            Add(aspectName, new NumberPrimitive((double)value));
+            Add(aspectName, new NumberPrimitive(value));
         }
 
         public void setDoubleAspect(String aspectName, double value)

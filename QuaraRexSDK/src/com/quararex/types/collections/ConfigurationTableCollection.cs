@@ -228,7 +228,7 @@ namespace com.quararex.types.collections
             foreach (ConfigurationTable ct in this.Values)
             {
                 JObject configTable = ct.toJSON();
-                result.Add(ct.getName(), (JToken)configTable);
+                result.Add(ct.getName(), configTable);
             }
 
             return result;
