@@ -181,12 +181,10 @@ namespace com.quararex.types
             infoTable.setName(jsonObject.Value<string>("name"));
             infoTable.setDescription(jsonObject.Value<string>("description"));
 
-            bool isMultiRow = false;
-            isMultiRow = jsonObject.Value<bool>("isMultiRow");
+            bool isMultiRow = jsonObject.Value<bool>("isMultiRow");
             infoTable.setMultiRow(isMultiRow);
 
-            int ordinal = 0;
-            ordinal = jsonObject.Value<int>("ordinal");
+            int ordinal = jsonObject.Value<int>("ordinal");
             infoTable.setOrdinal(ordinal);
 
             JObject dataShape = (JObject)jsonObject["dataShape"];
@@ -210,8 +208,7 @@ namespace com.quararex.types
             jsonObject.Add("isMultiRow", isMultiRow());
             jsonObject.Add("ordinal", getOrdinal());
 
-            JObject tempJobject = getDataShape().toJSON();
-            jsonObject.Add("dataShape", tempJobject);
+            jsonObject.Add("dataShape", getDataShape().toJSON());
 
             // serialize out the rows if we have any
             if (getRowCount() > 0)

@@ -439,8 +439,7 @@ namespace com.quararex.types.collections
 
         public static AspectCollection readFromStream(Stream dis)
         {
-            AspectCollection result = new AspectCollection();
-            return result;
+            return new AspectCollection();
         }
 
         public void writeToStream(Stream dos)

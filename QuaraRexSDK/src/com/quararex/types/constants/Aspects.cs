@@ -83,8 +83,7 @@ namespace com.quararex.types.constants
 
         public static string[] splitQualifiedName(string name)
         {
-            string[] names = name.Split("\\.".ToCharArray());
-            return names;
+            return name.Split("\\.".ToCharArray());
         }
 
         public static BaseTypes getAspectType(string name)
