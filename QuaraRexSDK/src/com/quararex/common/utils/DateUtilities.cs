@@ -100,7 +100,7 @@ namespace com.quararex.common.utils
 
         public static DateTime ToDateTime(Int64 javaDateTime)
         {
-            DateTime dateTime = new DateTime(javaDateTime * 10000 + epochUtc.Ticks, DateTimeKind.Utc);
+            DateTime dateTime = new DateTime(javaDateTime * TimeSpan.TicksPerMillisecond + epochUtc.Ticks, DateTimeKind.Utc);
             return dateTime;
         }
     }       
