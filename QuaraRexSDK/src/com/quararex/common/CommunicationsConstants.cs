@@ -2,7 +2,7 @@ namespace com.quararex.common
 {
 	public class CommunicationsConstants
 	{
-        public static readonly byte CURRENT_PROTOCOL_VERSION = (byte)1;
-        public static readonly byte MINIMUM_PROTOCOL_VERSION = (byte)1;
+        public static readonly byte CURRENT_PROTOCOL_VERSION = 1;
+        public static readonly byte MINIMUM_PROTOCOL_VERSION = 1;
     }
 }

@@ -68,15 +68,15 @@ namespace com.quararex.common.utils
             int n;
             int t;
             int i;
-            NetworkBinaryReader dis = new NetworkBinaryReader((Stream)_inStream);
-            NetworkBinaryWriter dos = new NetworkBinaryWriter((Stream)_outStream);
+            NetworkBinaryReader dis = new NetworkBinaryReader(_inStream);
+            NetworkBinaryWriter dos = new NetworkBinaryWriter(_outStream);
             while ((nin = dis.Read(inbuf, inoff, BUFFER_SIZE - inoff)) > 0)
             {
                 for (i = 0; i < nin; )
                 {
                     while (i < nin && totoff < 4)
                     {
-                        if ((t = check((int)inbuf[i++])) >= 0)
+                        if ((t = check(inbuf[i++])) >= 0)
                             tmpbuf[totoff++] = (byte)t;
                     }
                     if (totoff == 4)

@@ -24,8 +24,8 @@ namespace com.quararex.common.utils
             int totoff = 0;
             int b;
 
-            NetworkBinaryReader dis = new NetworkBinaryReader((Stream)_inStream);
-            NetworkBinaryWriter dos = new NetworkBinaryWriter((Stream)_outStream);
+            NetworkBinaryReader dis = new NetworkBinaryReader(_inStream);
+            NetworkBinaryWriter dos = new NetworkBinaryWriter(_outStream);
 
             while ((nin = dis.Read(inbuf, inoff, BUFFER_SIZE - inoff)) > 0)
             {

@@ -72,7 +72,7 @@ namespace com.quararex.common.utils
                     // reset the index back to the original
                     stream.Seek(originalPosition, SeekOrigin.Begin);
 
-                    if (firstChar == (int)'[')
+                    if (firstChar == '[')
                     {
                         return true;
                     }
@@ -101,7 +101,7 @@ namespace com.quararex.common.utils
                     // reset the index back to the original
                     reader.BaseStream.Seek(originalPosition, SeekOrigin.Begin);
 
-                    if (firstChar == (int)'[')
+                    if (firstChar == '[')
                     {
                         return true;
                     }
