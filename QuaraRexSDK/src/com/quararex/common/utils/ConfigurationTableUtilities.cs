@@ -355,9 +355,8 @@ namespace com.quararex.common.utils
 		public static ConfigurationTableDefinitionCollection loadConfigurationTableDefinitions(Type entityType)
 		{
 			ConfigurationTableDefinitionCollection configTables = new ConfigurationTableDefinitionCollection();
-			Type javaClass = entityType;
-			if (javaClass != null) {
-				QuararexConfigurationTableDefinitionAttribute[] tableRefs = (QuararexConfigurationTableDefinitionAttribute[])javaClass.GetCustomAttributes(typeof(QuararexConfigurationTableDefinitionAttribute), true);
+			if (entityType != null) {
+				QuararexConfigurationTableDefinitionAttribute[] tableRefs = (QuararexConfigurationTableDefinitionAttribute[])entityType.GetCustomAttributes(typeof(QuararexConfigurationTableDefinitionAttribute), true);
 				foreach(QuararexConfigurationTableDefinitionAttribute tableRef in tableRefs) {
 					if(!tableRef.isShared) {
 						ConfigurationTableDefinition table = loadTableDefinition(tableRef);
@@ -377,9 +376,8 @@ namespace com.quararex.common.utils
 		public static ConfigurationTableDefinitionCollection loadSharedConfigurationTableDefinitions(Type entityType)
 		{
 			ConfigurationTableDefinitionCollection configTables = new ConfigurationTableDefinitionCollection();
-			Type javaClass = entityType;
-			if (javaClass != null) {
-				QuararexConfigurationTableDefinitionAttribute[] tableRefs = (QuararexConfigurationTableDefinitionAttribute[])javaClass.GetCustomAttributes(typeof(QuararexConfigurationTableDefinitionAttribute), true);
+			if (entityType != null) {
+				QuararexConfigurationTableDefinitionAttribute[] tableRefs = (QuararexConfigurationTableDefinitionAttribute[])entityType.GetCustomAttributes(typeof(QuararexConfigurationTableDefinitionAttribute), true);
 				foreach(QuararexConfigurationTableDefinitionAttribute tableRef in tableRefs) {
 					if(tableRef.isShared) {
 						ConfigurationTableDefinition table = loadTableDefinition(tableRef);

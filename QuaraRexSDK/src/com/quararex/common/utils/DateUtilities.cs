@@ -51,9 +51,7 @@ namespace com.quararex.common.utils
             int min = value.Minute;
             int sec = value.Second;
             
-            String timeStamp = String.Format( "{0:0000}{1:00}{2:00}_{3:00}{4:00}{5:00}", yr, mo, mday, hr, min, sec );
-
-            return timeStamp;
+            return String.Format( "{0:0000}{1:00}{2:00}_{3:00}{4:00}{5:00}", yr, mo, mday, hr, min, sec );
         }
 
         public static String formatDateTime(DateTime value)
@@ -93,15 +91,12 @@ namespace com.quararex.common.utils
 
         public static long ToJavaTime(DateTime dateTime)
         {
-            long result = 0;
-            result = ((dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime).Ticks - epochUtc.Ticks) / TimeSpan.TicksPerMillisecond;
-            return result;
+            return ((dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime).Ticks - epochUtc.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
         public static DateTime ToDateTime(Int64 javaDateTime)
         {
-            DateTime dateTime = new DateTime(javaDateTime * TimeSpan.TicksPerMillisecond + epochUtc.Ticks, DateTimeKind.Utc);
-            return dateTime;
+            return new DateTime(javaDateTime * TimeSpan.TicksPerMillisecond + epochUtc.Ticks, DateTimeKind.Utc);
         }
     }       
 }

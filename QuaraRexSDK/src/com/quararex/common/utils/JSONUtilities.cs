@@ -27,14 +27,11 @@ namespace com.quararex.common.utils
         public static readonly string ARRAY_PROPERTY = "array";
 
         public static JObject createJSON(){
-	        JObject value = new JObject();
-
-	        return value;
+	        return new JObject();
         }
 
         public static JArray createJSONArray(){
-	        JArray jsonArray = new JArray();
-	        return jsonArray;
+	        return new JArray();
         }
 
         //
