@@ -234,10 +234,10 @@ namespace com.quararex.common.utils {
 			DataShapeDefinition dataShapeDefinition = getDataShapeDefinition(dataShapeProvider, propertyDefinition);
 			if (dataShapeDefinition != null) {
 				JObject propertyJSON = dataShapeDefinition.toJSON();
-				String dataShapeDel = propertyDefinition.getDataShapeName();
-				if (StringUtilities.isNonEmpty(dataShapeDel)) {
+				String dataShapeName = propertyDefinition.getDataShapeName();
+				if (StringUtilities.isNonEmpty(dataShapeName)) {
 					AspectCollection aspects = new AspectCollection();
-					aspects.Add("dataShape", new StringPrimitive(dataShapeDel));
+					aspects.Add("dataShape", new StringPrimitive(dataShapeName));
 					propertyJSON.Add("aspects", aspects.toJSON());
 				}
 				json.Add(RelationshipTypes.QuararexRelationshipTypes.DataShape.name(), propertyJSON);
