@@ -70,7 +70,7 @@ namespace com.quararex.types.primitives
 
         public int CompareTo(Object value)
         {
-            bool otherValue = value is BooleanPrimitive ? ((BooleanPrimitive)value).getTypedValue() : (bool)(object)value;
+            bool otherValue = value is BooleanPrimitive ? ((BooleanPrimitive)value).getTypedValue() : (bool)value;
             return getTypedValue().CompareTo(otherValue);
         }
 

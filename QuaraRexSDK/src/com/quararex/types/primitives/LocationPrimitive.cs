@@ -97,9 +97,9 @@ namespace com.quararex.types.primitives
         public IPrimitiveType Clone()
         {
             LocationPrimitive copy = new LocationPrimitive();
-            copy.getTypedValue().setLongitude((double)getTypedValue().getLongitude());
-            copy.getTypedValue().setLatitude((double)getTypedValue().getLatitude());
-            copy.getTypedValue().setElevation((double)getTypedValue().getElevation());
+            copy.getTypedValue().setLongitude(getTypedValue().getLongitude());
+            copy.getTypedValue().setLatitude(getTypedValue().getLatitude());
+            copy.getTypedValue().setElevation(getTypedValue().getElevation());
             return copy;
         }
 

@@ -284,7 +284,7 @@ namespace com.quararex.types.primitives.structs
             JValue jperiod = (JValue)props[PERIOD];
             String period = DEFAULT_PERIOD;
             if (jperiod != null) {
-                period = ((Object)jperiod.Value).ToString();
+                period = jperiod.Value.ToString();
             }
 
             result.setPeriod(period);

@@ -261,7 +261,7 @@ namespace com.quararex.types.primitives.structs {
 			clone.setQuality(getQuality());
 			clone.setTime(getTime());
 			if ( getValue() != null ) {
-				clone.setValue((IPrimitiveType)getValue().Clone());
+				clone.setValue(getValue().Clone());
 			}
 			return clone;
 		}
