@@ -176,8 +176,7 @@ namespace com.quararex.types.primitives
         {
             byte[] data = new byte[this._content.Length];
             Array.Copy(this._content, data, this._content.Length);
-            ImagePrimitive temp = new ImagePrimitive(data);
-            return temp;
+            return new ImagePrimitive(data);
         }
 
         public static ImagePrimitive convertFromXML(XmlElement content)

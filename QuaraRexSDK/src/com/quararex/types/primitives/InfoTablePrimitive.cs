@@ -142,8 +142,7 @@ namespace com.quararex.types.primitives
 
         public IPrimitiveType Clone()
         {            
-            InfoTablePrimitive temp = new InfoTablePrimitive((InfoTable)this._infoTable.Clone());
-            return temp;
+            return new InfoTablePrimitive((InfoTable)this._infoTable.Clone());
         }
 
         public static InfoTablePrimitive convertFromXML(XmlElement content)
@@ -161,8 +160,7 @@ namespace com.quararex.types.primitives
             }
             catch (Exception)
             {
-                XmlElement infoTable = parent.OwnerDocument.CreateElement("infoTable");
-                return infoTable;
+                return parent.OwnerDocument.CreateElement("infoTable");
             }
 
 

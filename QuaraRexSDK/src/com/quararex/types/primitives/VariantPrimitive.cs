@@ -101,8 +101,7 @@ namespace com.quararex.types.primitives {
 
 		/// Clones this primitive
 		public IPrimitiveType Clone() {
-			VariantPrimitive clone = new VariantPrimitive(this._value);
-			return clone;
+			return new VariantPrimitive(this._value);
 		}
 
 		/// Converts the supplied object into a variant primitive wrapper.
