@@ -207,17 +207,17 @@ namespace com.quararex.types.primitives
 		public static TimespanPrimitive readFromStream(System.IO.Stream dis) {
 			Timespan timespan = new Timespan();
 			
-			NetworkBinaryReader nos=new NetworkBinaryReader(dis);
-			long value=nos.ReadInt64();
-			if (value != -1){
-				timespan.setStart(DateUtilities.ToDateTime(value));
+			NetworkBinaryReader nbr=new NetworkBinaryReader(dis);
+			long start=nbr.ReadInt64();
+			if (start != -1){
+				timespan.setStart(DateUtilities.ToDateTime(start));
 			}
 			
-			long value2=nos.ReadInt64();
-			if(value2!=-1){
-				timespan.setEnd(DateUtilities.ToDateTime(value2));
+			long end=nbr.ReadInt64();
+			if(end!=-1){
+				timespan.setEnd(DateUtilities.ToDateTime(end));
 			}
-			timespan.setPeriod(nos.ReadString());
+			timespan.setPeriod(nbr.ReadString());
 			return new TimespanPrimitive(timespan);
 		}
 
