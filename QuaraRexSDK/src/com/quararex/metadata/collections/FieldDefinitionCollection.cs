@@ -14,7 +14,7 @@ namespace com.quararex.metadata.collections
 {
     public class FieldDefinitionCollection : NamedObjectCollection<FieldDefinition>
     {
-        public static new FieldDefinitionCollection fromXML(XmlElement element)
+        public static FieldDefinitionCollection fromXML(XmlElement element)
         {
             FieldDefinitionCollection collection = new FieldDefinitionCollection();
 
@@ -50,7 +50,7 @@ namespace com.quararex.metadata.collections
             return entry;
         }
 
-        public static new FieldDefinitionCollection fromJSON(object obj)
+        public static FieldDefinitionCollection fromJSON(object obj)
         {
             JObject jsonObject = (JObject)obj;
             FieldDefinitionCollection collection = new FieldDefinitionCollection();

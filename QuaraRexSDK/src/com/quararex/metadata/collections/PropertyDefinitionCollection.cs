@@ -148,7 +148,7 @@ namespace com.quararex.metadata.collections
         }
 
 
-        public static new PropertyDefinitionCollection fromXML(XmlElement element)
+        public static PropertyDefinitionCollection fromXML(XmlElement element)
         {
             PropertyDefinitionCollection collection = new PropertyDefinitionCollection();
 
@@ -185,7 +185,7 @@ namespace com.quararex.metadata.collections
         }
 
 
-        public static new PropertyDefinitionCollection fromJSON(object obj)
+        public static PropertyDefinitionCollection fromJSON(object obj)
         {
             JObject jsonObject = (JObject)obj;
             PropertyDefinitionCollection collection = new PropertyDefinitionCollection();

@@ -13,7 +13,7 @@ namespace com.quararex.metadata.collections
 {
     public class ServiceDefinitionCollection : NamedObjectCollection<ServiceDefinition>
     {
-        public static new ServiceDefinitionCollection fromXML(XmlElement element)
+        public static ServiceDefinitionCollection fromXML(XmlElement element)
         {
             ServiceDefinitionCollection collection = new ServiceDefinitionCollection();
 
@@ -49,7 +49,7 @@ namespace com.quararex.metadata.collections
             return entry;
         }
 
-        public static new ServiceDefinitionCollection fromJSON(object obj)
+        public static ServiceDefinitionCollection fromJSON(object obj)
         {
             JObject jsonObject = (JObject)obj;
             ServiceDefinitionCollection collection = new ServiceDefinitionCollection();

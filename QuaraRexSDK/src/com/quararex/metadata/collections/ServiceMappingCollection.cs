@@ -13,7 +13,7 @@ namespace com.quararex.metadata.collections
 {
     public class ServiceMappingCollection : NamedObjectCollection<ServiceMapping>
     {
-        public static new ServiceMappingCollection fromXML(XmlElement element)
+        public static ServiceMappingCollection fromXML(XmlElement element)
         {
             ServiceMappingCollection collection = new ServiceMappingCollection();
 
@@ -49,7 +49,7 @@ namespace com.quararex.metadata.collections
             return entry;
         }
 
-        public static new ServiceMappingCollection fromJSON(object obj)
+        public static ServiceMappingCollection fromJSON(object obj)
         {
             JObject jsonObject = (JObject)obj;
             ServiceMappingCollection collection = new ServiceMappingCollection();

@@ -104,7 +104,7 @@ namespace com.quararex.types.primitives {
 		//
 		// Returns:
 		//     A value indicating the relative order of this primitive instance and the supplied value.
-		public new int CompareTo(object value) {
+		public int CompareTo(object value) {
 			return this.getTypedValue().compareTo((TagCollection)value);
 		}
 		
@@ -113,7 +113,7 @@ namespace com.quararex.types.primitives {
 		}
 
 		/// Converts the supplied object into a tag collection primitive wrapper.
-		new public static TagCollectionPrimitive convertFromObject(Object data) {
+		public static TagCollectionPrimitive convertFromObject(Object data) {
 			  if(data is TagCollection) {
 			    return new TagCollectionPrimitive((TagCollection)data);
 			  }
@@ -137,7 +137,7 @@ namespace com.quararex.types.primitives {
 		}
 
 		/// Converts the supplied XMLElement into a primitive wrapper
-		public static new TagCollectionPrimitive convertFromXML(XmlElement content) {
+		public static TagCollectionPrimitive convertFromXML(XmlElement content) {
 			return new TagCollectionPrimitive(TagCollection.fromString(XMLUtilities.getNodeValue(content)));
 		}
 		

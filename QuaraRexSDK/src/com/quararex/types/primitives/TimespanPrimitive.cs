@@ -121,7 +121,7 @@ namespace com.quararex.types.primitives
 		//
 		// Returns:
 		//     A value indicating the relative order of this primitive instance and the supplied value.
-		public new int CompareTo(object value) {
+		public int CompareTo(object value) {
 			return this.getTypedValue().CompareTo((Timespan)value);
 		}
 
@@ -149,7 +149,7 @@ namespace com.quararex.types.primitives
 		}
 
 		/// Converts the supplied object into a timespan primitive wrapper.
-		new public static TimespanPrimitive convertFromObject(Object data) {
+		public static TimespanPrimitive convertFromObject(Object data) {
 			if(data is Timespan) {
 				return new TimespanPrimitive((Timespan)data);
 			}
@@ -189,7 +189,7 @@ namespace com.quararex.types.primitives
 		}
 
 		/// Converts the supplied XMLElement into a primitive wrapper
-		public static new TimespanPrimitive convertFromXML(XmlElement content) {
+		public static TimespanPrimitive convertFromXML(XmlElement content) {
 			return new TimespanPrimitive(Timespan.fromString(XMLUtilities.getNodeValue(content)));
 		}
 		

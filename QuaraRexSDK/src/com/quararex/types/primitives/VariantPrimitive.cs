@@ -78,7 +78,7 @@ namespace com.quararex.types.primitives {
 		//
 		// Returns:
 		//     A value indicating the relative order of this primitive instance and the supplied value.
-		public new int CompareTo(Object value) {
+		public int CompareTo(Object value) {
 			return this._value.CompareTo((IPrimitiveType)value);
 		}
 		
@@ -105,7 +105,7 @@ namespace com.quararex.types.primitives {
 		}
 
 		/// Converts the supplied object into a variant primitive wrapper.
-		new public static VariantPrimitive convertFromObject(Object data) {
+		public static VariantPrimitive convertFromObject(Object data) {
 			  if(data is String) {
 			    return new VariantPrimitive(new StringPrimitive((String)data));
 			  }
@@ -156,7 +156,7 @@ namespace com.quararex.types.primitives {
 		}
 		
 		/// Converts the supplied XMLElement into a primitive wrapper
-		public static new VariantPrimitive convertFromXML(XmlElement content) {
+		public static VariantPrimitive convertFromXML(XmlElement content) {
 			return new VariantPrimitive(new StringPrimitive(XMLUtilities.getNodeValue(content)));
 		}
 

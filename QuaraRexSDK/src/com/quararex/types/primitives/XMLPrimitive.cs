@@ -105,7 +105,7 @@ namespace com.quararex.types.primitives
 		//
 		// Returns:
 		//     Always -1, XML documents are not ordered.
-		public new int CompareTo(Object value) {
+		public int CompareTo(Object value) {
 			return -1;
 		}
 
@@ -114,7 +114,7 @@ namespace com.quararex.types.primitives
 		}
 
 		/// Converts the supplied object into a XML primitive wrapper.
-		new public static XMLPrimitive convertFromObject(Object data) {
+		public static XMLPrimitive convertFromObject(Object data) {
 
 		  if(data is XmlDocument) {
 		    return new XMLPrimitive((XmlDocument)data);
@@ -138,7 +138,7 @@ namespace com.quararex.types.primitives
 		}
 
 		/// Converts the supplied XMLElement into a primitive wrapper
-		public static new XMLPrimitive convertFromXML(XmlElement content) {
+		public static XMLPrimitive convertFromXML(XmlElement content) {
 		    XmlDocument doc=XMLUtilities.createDocument();
 			XmlElement imported=(XmlElement)doc.ImportNode(content,true);
 			doc.AppendChild(imported);
