@@ -215,9 +215,7 @@ namespace com.quararex.common.logging
         /// <returns></returns>
         public static LogMessage ParseLogMessage(String message)
         {
-            LogMessage msg = new LogMessage();
-
-            return msg;
+            return new LogMessage();
         }
 
         /// <summary>

@@ -28,8 +28,7 @@ namespace com.quararex.common.logging
         /// <returns></returns>
         public static TraceSource getLogger(System.Type type)
         {
-            TraceSource logger = new TraceSource(type.FullName);
-            return logger;
+            return new TraceSource(type.FullName);
         }
 
         /// <summary>

@@ -151,8 +151,7 @@ namespace com.quararex.communications.common
         /// </summary>
         public Boolean hasClaims()
         {
-            Boolean val = _claims.Count > 0 ? true : false;
-            return val;
+            return _claims.Count > 0;
         }
 
         /// <summary>
