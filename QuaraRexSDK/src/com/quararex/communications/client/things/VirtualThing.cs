@@ -1038,7 +1038,7 @@ namespace com.quararex.communications.client.things
 					serviceParameters.Add ("values",
 						new InfoTablePrimitive (pendingUpdatesCopy.toInfoTable ()));
 					if (LOG.Switch.ShouldTrace(TraceEventType.Verbose)) {
-						string buffer = ((JToken)serviceParameters.toJSON()).ToString(Newtonsoft.Json.Formatting.None);
+						string buffer = serviceParameters.toJSON().ToString(Newtonsoft.Json.Formatting.None);
 						LoggerFactory.Log (LOG, TraceEventType.Verbose, 
 							"PUSHING PROPERTIES = {0}", buffer);
 					}
