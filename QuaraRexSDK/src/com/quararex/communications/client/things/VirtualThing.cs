@@ -132,9 +132,9 @@ namespace com.quararex.communications.client.things
 			setIdentifier (identifier);
 			_client = client;
 
-			uint q = client == null ? new ClientConfigurator().MaxMessages :
+			uint maxMessages = client == null ? new ClientConfigurator().MaxMessages :
 						client.getClientConfigurator().MaxMessages;
-			_pendingUpdates = new PendingPropertyUpdatesByProperty (q);
+			_pendingUpdates = new PendingPropertyUpdatesByProperty (maxMessages);
 		}
 
 		/// <summary>
@@ -453,10 +453,10 @@ namespace com.quararex.communications.client.things
 							int pv = ((IntegerPrimitive) previousValue).getTypedValue ();
 							int v = ((IntegerPrimitive) value.getValue ()).getTypedValue ();
 							if (!pv.Equals (v)) {
-								int i1 = Math.Abs (v - pv);
-								int i2 = Convert.ToInt32 (subscribedProperty.getDataChangeThreshold ());
+								int delta = Math.Abs (v - pv);
+								int threshold = Convert.ToInt32 (subscribedProperty.getDataChangeThreshold ());
 
-								changed = (i1 > i2);
+								changed = (delta > threshold);
 							}
 							//double check we don't change when pv and v are equal.
 						} else if (bt == BaseTypes.JSON) {
