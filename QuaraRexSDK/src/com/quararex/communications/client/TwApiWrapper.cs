@@ -1051,7 +1051,7 @@ namespace com.quararex.communications.client
                                              [MarshalAs(UnmanagedType.LPStr)] string credentialValue, IntPtr userdata);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        private delegate void TwBindDelegate([MarshalAs(UnmanagedType.LPStr)] string entityName, char credentialValue, IntPtr data);
+        private delegate void TwBindDelegate([MarshalAs(UnmanagedType.LPStr)] string entityName, char isBound, IntPtr data);
 
 #pragma warning disable 618
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
