@@ -181,7 +181,7 @@ namespace com.quararex.common.logging
         /// <param name="args">Arguments</param>
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args)
         {
-            WriteLog(eventCache, source, eventType, 0, string.Format(format, args), null);
+            WriteLog(eventCache, source, eventType, Constants.DefaultEventId, string.Format(format, args), null);
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace com.quararex.common.logging
         /// <param name="message">Message to trace</param>
         public override void TraceEvent(TraceEventCache eventCache, String source, TraceEventType eventType, int id, String message)
         {
-            WriteLog(eventCache, source, eventType, 0, message, null);
+            WriteLog(eventCache, source, eventType, Constants.DefaultEventId, message, null);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace com.quararex.common.logging
 
         void WriteLog(TraceEventCache eventCache, String source, TraceEventType eventType, String message)
         {
-            WriteLog(eventCache, source, eventType, 0, message, null);
+            WriteLog(eventCache, source, eventType, Constants.DefaultEventId, message, null);
         }
 
         void WriteLog(TraceEventCache eventCache, String source, TraceEventType eventType, int id, String message, Exception x)
