@@ -1396,7 +1396,7 @@ namespace com.quararex.communications.client
 
                 using (var stream = new MemoryStream(bytes))
                 {
-                    _object = !IsPrimitive ? (object) InfoTable.fromBinary(stream) : BaseTypes.ReadPrimitiveFromStream(stream);
+                    _object = !IsPrimitive ? InfoTable.fromBinary(stream) : BaseTypes.ReadPrimitiveFromStream(stream);
                 }
             }
 

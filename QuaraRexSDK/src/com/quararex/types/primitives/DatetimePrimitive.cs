@@ -92,7 +92,7 @@ namespace com.quararex.types.primitives
             }
             else if (data is Int32)
             {
-                return new DatetimePrimitive((long)(int)System.Convert.ChangeType(data, typeof(int)));
+                return new DatetimePrimitive((int)System.Convert.ChangeType(data, typeof(int)));
             }
             else if (data is Single)
             {

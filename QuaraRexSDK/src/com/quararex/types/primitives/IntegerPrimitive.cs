@@ -66,7 +66,7 @@ namespace com.quararex.types.primitives
 
         public JToken getJSONSerializedValue()
         {
-            return new JValue((long)_value);
+            return new JValue(_value);
         }
 
         public void writeToGenerator(JsonWriter generator)

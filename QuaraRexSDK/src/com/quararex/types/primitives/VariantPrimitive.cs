@@ -113,10 +113,10 @@ namespace com.quararex.types.primitives {
 				return new VariantPrimitive(new NumberPrimitive((Double)data));
 			  }
 			  else if (data is Int64) {
-				return new VariantPrimitive(new NumberPrimitive((Double)(Int64)data));
+				return new VariantPrimitive(new NumberPrimitive((Int64)data));
 			  }
 			  else if (data is Int32) {
-				return new VariantPrimitive(new NumberPrimitive((Double)(Int32)data));
+				return new VariantPrimitive(new NumberPrimitive((Int32)data));
 			  }
 			  else if (data is Boolean) {
 				return new VariantPrimitive(new BooleanPrimitive((Boolean)data));

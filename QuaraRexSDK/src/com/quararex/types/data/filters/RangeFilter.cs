@@ -122,7 +122,7 @@ namespace com.quararex.types.data.filters
             if (value == null)
                 return false;
 
-            int result = ((IComparable)value).CompareTo(_matchItem);
+            int result = value.CompareTo(_matchItem);
 
             switch (_matchType)
             {

@@ -126,7 +126,7 @@ namespace com.quararex.types.primitives.structs
         public Nullable<long> getEffectiveStartTimeWithNull()
         {
             Nullable<DateTime> time = getStart();
-            return (time != null) ? DateUtilities.ToJavaTime(getStart().Value) : (Nullable<long>)null;
+            return (time != null) ? DateUtilities.ToJavaTime(getStart().Value) : null;
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace com.quararex.types.primitives.structs
         public Nullable<long> getEffectiveEndTimeWithNull()
         {
             Nullable<DateTime> time = getEnd();
-            return (time != null) ? DateUtilities.ToJavaTime(getEnd().Value) : (Nullable<long>)null;
+            return (time != null) ? DateUtilities.ToJavaTime(getEnd().Value) : null;
         }
 
         /// <summary>
