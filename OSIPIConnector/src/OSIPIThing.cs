@@ -148,8 +148,9 @@ namespace com.quararex.osipi
             AddItemsToPropertyCollection(_OSIConfig.OSIPIPointConfigTable);
 
             //Configure Subscription update and checking for PI.
-            double AFAttributeScanRate = 10000; // default value
-            double.TryParse(_OSIConfig.AFAttributeScanRate, out AFAttributeScanRate);
+            double AFAttributeScanRate;
+            if (!double.TryParse(_OSIConfig.AFAttributeScanRate, out AFAttributeScanRate))
+                AFAttributeScanRate = 10000; // default value
 
             //Configure hierarchy files manager and virutal directory
             _hierarchyFilesVirtualDirectory = _OSIConfig.GetHierarchyFilesVirtualDirectory();
@@ -273,6 +274,8 @@ namespace com.quararex.osipi
         {
             try
             {
+                if (null != _afDataPipe)
+                    _afDataPipe.Dispose();
                 _afDataPipe = null;
                 _afDataPipe = new AFDataPipe();
 
@@ -302,6 +305,8 @@ namespace com.quararex.osipi
         {
             try
             {
+                if (null != _piDataPipe)
+                    _piDataPipe.Dispose();
                 _piDataPipe = null;
                 _piDataPipe = new PIDataPipe(AFDataPipeType.Snapshot);
                 List<PIPoint> pipointsToSubscribeTo = new List<PIPoint>();
@@ -2048,7 +2053,7 @@ namespace com.quararex.osipi
                 string sourceType = item.getStringValue("SourceType");
                 try
                 {
-                    Type pointType = Type.GetType(sourceType);
+                    Type pointType = Type.GetType(sourceType, true);
                 }
                 catch
                 {

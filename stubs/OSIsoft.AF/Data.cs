@@ -42,6 +42,8 @@ namespace OSIsoft.AF.Data
 		public void AddSignups(IList<AFAttribute> attributes) => pipe.Add(attributes);
 
 		public AFListResults<AFAttribute, AFDataPipeEvent> GetUpdateEvents() => pipe.Take(0);
+
+		public void Dispose() => pipe.Clear();
 	}
 
 	/// <summary>The change numbers a data pipe has reported, for each thing signed up.</summary>
@@ -63,6 +65,12 @@ namespace OSIsoft.AF.Data
 						s.Refresh();
 						since[k] = s.Seq;
 					}
+		}
+
+		/// <summary>Ends every sign-up.</summary>
+		internal void Clear()
+		{
+			lock (since) since.Clear();
 		}
 
 		/// <summary>The new values in the order they came, at most max of them (0: all); the rest wait for the next call.</summary>

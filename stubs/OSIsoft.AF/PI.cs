@@ -94,6 +94,8 @@ namespace OSIsoft.AF.PI
 
 		/// <summary>The values added to the signed-up points since the last call, at most maxEventCount of them.</summary>
 		public AFListResults<PIPoint, AFDataPipeEvent> GetUpdateEvents(int maxEventCount) => pipe.Take(maxEventCount);
+
+		public void Dispose() => pipe.Clear();
 	}
 
 	/// <summary>A PI point and its archive of recorded values, in time order. A value that does not convert to the point's

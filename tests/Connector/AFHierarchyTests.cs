@@ -14,12 +14,16 @@ namespace OSIPIConnector.Tests.Connector
 		private const string Site1 = "e1000000-0000-0000-0000-000000000001", Tank01 = "e1000000-0000-0000-0000-000000000003";
 		private const string Trip = "f1000000-0000-0000-0000-000000000001";
 
-		/// <summary>One platform and connector on the sample data, with a database whose name is no folder name.</summary>
+		/// <summary>One platform and connector on the sample data, with a database whose name is no folder name and a description in German.</summary>
 		public sealed class Started : ConnectorFixture
 		{
 			public Started()
 			{
-				EditData(Connector, af => ((JArray)af["afSystems"][0]["databases"]).Add(JObject.Parse("{'name':'North/South','elements':[{'name':'X'}]}")));
+				EditData(Connector, af =>
+				{
+					((JArray)af["afSystems"][0]["databases"]).Add(JObject.Parse("{'name':'North/South','elements':[{'name':'X'}]}"));
+					af.SelectToken("$..elements[?(@.name=='Mixer01')]")["description"] = "Rührwerk";
+				});
 				Connector.StartBound(Platform);
 			}
 		}

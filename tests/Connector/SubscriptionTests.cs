@@ -101,7 +101,8 @@ namespace OSIPIConnector.Tests.Connector
 				(Point("pump01_runhours", "pump01.runhours"), "The name [pump01_runhours] already exists."),
 				("""{"name":"cdt","BaseType":"NUMBER","SourceType":"System.Double"}""", "The source must be supplied."),
 				("""{"name":"cdt","Source":"cdt158","SourceType":"System.Double"}""", "The base type must be supplied."),
-				("""{"name":"cdt","Source":"cdt158","BaseType":"NUMBER"}""", "The source type must be supplied.") })
+				("""{"name":"cdt","Source":"cdt158","BaseType":"NUMBER"}""", "The source type must be supplied."),
+				("""{"name":"cdt","Source":"cdt158","BaseType":"NUMBER","SourceType":"System.Dooble"}""", "The source type [System.Dooble] is invalid.") })
 			{
 				Assert.Equal(HttpStatusCode.InternalServerError, Points("AddPIPointsForSubscription", row).Status);
 				Platform.Wait(() => _c.Connector.Output.Contains(message), message, 5);

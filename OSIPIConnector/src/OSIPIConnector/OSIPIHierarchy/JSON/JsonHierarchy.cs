@@ -8,6 +8,8 @@ namespace OSIPIConnector.OSIPIHierarchy.JSON
     {
         public bool Equals(ICollection<Model.AFAttributeJson> x, ICollection<Model.AFAttributeJson> y)
         {
+            if (x.Count != y.Count)
+                return false;
             foreach (Model.AFAttributeJson item in x)
             {
                 if (y.Contains(item) == false)

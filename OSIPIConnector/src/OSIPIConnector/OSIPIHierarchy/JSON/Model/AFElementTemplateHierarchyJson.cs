@@ -60,7 +60,7 @@ namespace OSIPIConnector.OSIPIHierarchy.JSON.Model
             using (MemoryStream ms = new MemoryStream())
             {
                 serializer.WriteObject(ms, this);
-                return Encoding.ASCII.GetString(ms.ToArray());
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
 
