@@ -202,6 +202,11 @@ namespace OSIPIConnector.Tests.SDK
 			pending.queuePropertyUpdate(new PropertyValue("level", new VTQ(new NumberPrimitive(2), When.AddSeconds(1), QualityStatus.GOOD)));
 			pending.replacePropertyUpdates(drained);
 			Assert.Equal(new[] { 1.0, 2.0 }, ((List<ValueCollection>)pending.toInfoTable().getRows()).Select(r => Convert.ToDouble(((IPrimitiveType)r.getValue("value")).getValue())));
+
+			PendingPropertyUpdatesByProperty folded = new PendingPropertyUpdatesByProperty(10);
+			folded.setPropertyUpdate(new PropertyValue("level", new VTQ(new NumberPrimitive(2), When.AddSeconds(1), QualityStatus.GOOD)));
+			folded.setPropertyUpdate(new PropertyValue("level", new VTQ(new NumberPrimitive(1), When, QualityStatus.GOOD)));
+			Assert.Equal(new[] { 2.0 }, ((List<ValueCollection>)folded.toInfoTable().getRows()).Select(r => Convert.ToDouble(((IPrimitiveType)r.getValue("value")).getValue())));
 		}
 	}
 }

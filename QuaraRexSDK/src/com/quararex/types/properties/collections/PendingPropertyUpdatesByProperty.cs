@@ -75,7 +75,7 @@ namespace com.quararex.types.properties.collections
 			queuePropertyUpdate (new PropertyValue (property));
 		}
 
-		/// Removes any existing Property value in the Property's queue and stores the given value.
+		/// Removes any existing Property value in the Property's queue and stores the given value, unless the given value is older.
 		/// <param name="propertyValue">The PropertyValue containing the value to be set.</param>
 		public void setPropertyUpdate(PropertyValue propertyValue) {
 			lock(_lock) {
@@ -83,7 +83,8 @@ namespace com.quararex.types.properties.collections
 				if (this.ContainsKey(propertyValue.getName()))
 				{
 				    propertyValueList = this[propertyValue.getName()];
-				    propertyValueList.Clear();
+				    if (propertyValueList.Count == 0 || propertyValueList[0].getVTQ().getTime() <= propertyValue.getVTQ().getTime())
+				        propertyValueList.Clear();
 				}
 				else
 				{
@@ -95,7 +96,7 @@ namespace com.quararex.types.properties.collections
 			}
 		}
 
-		/// Removes any existing Property value in the Property's queue and stores the given value.
+		/// Removes any existing Property value in the Property's queue and stores the given value, unless the given value is older.
 		/// <param name="property">The Property containing on the value to be set.</param>
 		public void setPropertyUpdate(Property property) {
 			setPropertyUpdate (new PropertyValue (property));
