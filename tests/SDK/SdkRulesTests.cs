@@ -15,6 +15,7 @@ using com.quararex.metadata;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.constants;
+using com.quararex.types.events;
 using com.quararex.types.primitives;
 using com.quararex.types.primitives.structs;
 using com.quararex.types.properties;
@@ -81,6 +82,10 @@ namespace OSIPIConnector.Tests.SDK
 			Assert.NotEqual(0, new Timespan().CompareTo(open));
 
 			Assert.StartsWith(",0001-01-01", new VTQ().ToString());
+
+			EventDescriptor alarm = new EventDescriptor();
+			alarm.setEventName("Alarm");
+			Assert.Equal("Alarm", EventDescriptor.fromExternalDescriptor(alarm.getEventDescriptor()).getEventName());
 		}
 
 		[Fact]

@@ -179,6 +179,8 @@ namespace com.quararex.types.events
             if (StringUtilities.isNonEmpty(descriptor))
             {
                 string[] elements = descriptor.Split(":".ToCharArray());
+                if (elements.Length == 1)
+                    return fromLocalDescriptor(descriptor);
                 result.setSource(elements[0]);
                 string[] subElements = elements[1].Split("\\.".ToCharArray());
                 if (subElements.Length == 1)
