@@ -15,6 +15,7 @@ using com.quararex.metadata;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.constants;
+using com.quararex.types.data.sorters;
 using com.quararex.types.events;
 using com.quararex.types.primitives;
 using com.quararex.types.primitives.structs;
@@ -123,6 +124,8 @@ namespace OSIPIConnector.Tests.SDK
 			ValueCollection wanted = new ValueCollection();
 			wanted.Add("good", new BooleanPrimitive(false));
 			Assert.Equal("b", table.find(wanted, new[] { "good" }).getStringValue("name"));
+			table.sortRows(new SortCollection());
+			Assert.Equal("a", table.getFirstRow().getStringValue("name"));
 
 			List<StringPrimitive> names = new List<StringPrimitive> { new StringPrimitive("pump"), new StringPrimitive("flow") };
 			names.Sort();

@@ -38,7 +38,7 @@ namespace com.quararex.types.data.sorters
 
         public int Compare(ValueCollection row1, ValueCollection row2)
         {
-            int result = 1;
+            int result = 0;
             foreach (ISort sorter in this.sorters)
             {
                 result = sorter.Compare(row1, row2);
