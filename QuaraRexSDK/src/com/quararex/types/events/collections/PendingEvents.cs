@@ -143,9 +143,12 @@ namespace com.quararex.types.events.collections
             InfoTable result = new InfoTable();
             result.setDataShape(EventOccurrence.getDataShape());
 
-            foreach (EventOccurrence eo in this)
+            lock (_lock)
             {
-                result.addRow(eo.getPayload());
+                foreach (EventOccurrence eo in this)
+                {
+                    result.addRow(eo.getPayload());
+                }
             }
 
             return result;
