@@ -102,6 +102,12 @@ namespace OSIPIConnector.Tests.SDK
 			service.clone().getAspects().Add("category", new StringPrimitive("copied"));
 			Assert.False(service.getAspects().ContainsKey("category"));
 
+			PropertyDefinition level = new PropertyDefinition("level", "", BaseTypes.NUMBER);
+			level.setOrdinal(3);
+			level.setSourceName("Tank");
+			PropertyDefinition levelCopy = (PropertyDefinition)level.Clone();
+			Assert.Equal((3, "Tank"), (levelCopy.getOrdinal(), levelCopy.getSourceName()));
+
 			ClientConfigurator configurator = new ClientConfigurator { IdlePingRate = 5, Name = "gateway", MaxMsgHandlerThreadCount = 9, MaxApiTaskerThreadCount = 3 };
 			configurator.setAsConnectionServerType();
 			ClientConfigurator copied = configurator.copyConfiguration();

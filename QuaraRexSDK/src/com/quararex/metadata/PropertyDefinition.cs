@@ -119,6 +119,9 @@ namespace com.quararex.metadata
 			newDef.setAspects((AspectCollection)this._aspects.Clone());
 			newDef.setCategory(this.getCategory());
 			newDef.setLocalOnly(this.isLocalOnly());
+			newDef.setOrdinal(this.getOrdinal());
+			newDef.setSourceName(this.getSourceName());
+			newDef.setSourceType(this.getSourceType());
 			return newDef;
 		}
 
