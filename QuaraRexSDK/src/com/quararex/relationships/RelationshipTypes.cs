@@ -388,7 +388,7 @@ namespace com.quararex.relationships
             public static readonly QuararexRelationshipTypes ServiceImplementation = new QuararexRelationshipTypes(11001, "ServiceImplementation");
             public static readonly QuararexRelationshipTypes ConfigurationTables = new QuararexRelationshipTypes(11100, "ConfigurationTables");
             public static readonly QuararexRelationshipTypes ConfigurationTable = new QuararexRelationshipTypes(11101, "ConfigurationTable");
-            public static readonly QuararexRelationshipTypes SharedConfigurationTables = new QuararexRelationshipTypes(11102, "CHANGEME");
+            public static readonly QuararexRelationshipTypes SharedConfigurationTables = new QuararexRelationshipTypes(11102, "SharedConfigurationTables");
             public static readonly QuararexRelationshipTypes Subscriptions = new QuararexRelationshipTypes(11200, "Subscriptions");
             public static readonly QuararexRelationshipTypes Subscription = new QuararexRelationshipTypes(11201, "Subscription");
             public static readonly QuararexRelationshipTypes FunctionDefinitions = new QuararexRelationshipTypes(11500, "FunctionDefinitions");
