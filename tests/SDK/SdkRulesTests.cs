@@ -15,6 +15,8 @@ using com.quararex.metadata;
 using com.quararex.types;
 using com.quararex.types.collections;
 using com.quararex.types.constants;
+using com.quararex.types.data.sorters;
+using com.quararex.types.events;
 using com.quararex.types.primitives;
 using com.quararex.types.primitives.structs;
 using com.quararex.types.properties;
@@ -81,6 +83,10 @@ namespace OSIPIConnector.Tests.SDK
 			Assert.NotEqual(0, new Timespan().CompareTo(open));
 
 			Assert.StartsWith(",0001-01-01", new VTQ().ToString());
+
+			EventDescriptor alarm = new EventDescriptor();
+			alarm.setEventName("Alarm");
+			Assert.Equal("Alarm", EventDescriptor.fromExternalDescriptor(alarm.getEventDescriptor()).getEventName());
 		}
 
 		[Fact]
@@ -95,6 +101,12 @@ namespace OSIPIConnector.Tests.SDK
 			service.setResultType(new FieldDefinition("result", BaseTypes.STRING));
 			service.clone().getAspects().Add("category", new StringPrimitive("copied"));
 			Assert.False(service.getAspects().ContainsKey("category"));
+
+			PropertyDefinition level = new PropertyDefinition("level", "", BaseTypes.NUMBER);
+			level.setOrdinal(3);
+			level.setSourceName("Tank");
+			PropertyDefinition levelCopy = (PropertyDefinition)level.Clone();
+			Assert.Equal((3, "Tank"), (levelCopy.getOrdinal(), levelCopy.getSourceName()));
 
 			ClientConfigurator configurator = new ClientConfigurator { IdlePingRate = 5, Name = "gateway", MaxMsgHandlerThreadCount = 9, MaxApiTaskerThreadCount = 3 };
 			configurator.setAsConnectionServerType();
@@ -118,6 +130,8 @@ namespace OSIPIConnector.Tests.SDK
 			ValueCollection wanted = new ValueCollection();
 			wanted.Add("good", new BooleanPrimitive(false));
 			Assert.Equal("b", table.find(wanted, new[] { "good" }).getStringValue("name"));
+			table.sortRows(new SortCollection());
+			Assert.Equal("a", table.getFirstRow().getStringValue("name"));
 
 			List<StringPrimitive> names = new List<StringPrimitive> { new StringPrimitive("pump"), new StringPrimitive("flow") };
 			names.Sort();
@@ -202,6 +216,11 @@ namespace OSIPIConnector.Tests.SDK
 			pending.queuePropertyUpdate(new PropertyValue("level", new VTQ(new NumberPrimitive(2), When.AddSeconds(1), QualityStatus.GOOD)));
 			pending.replacePropertyUpdates(drained);
 			Assert.Equal(new[] { 1.0, 2.0 }, ((List<ValueCollection>)pending.toInfoTable().getRows()).Select(r => Convert.ToDouble(((IPrimitiveType)r.getValue("value")).getValue())));
+
+			PendingPropertyUpdatesByProperty folded = new PendingPropertyUpdatesByProperty(10);
+			folded.setPropertyUpdate(new PropertyValue("level", new VTQ(new NumberPrimitive(2), When.AddSeconds(1), QualityStatus.GOOD)));
+			folded.setPropertyUpdate(new PropertyValue("level", new VTQ(new NumberPrimitive(1), When, QualityStatus.GOOD)));
+			Assert.Equal(new[] { 2.0 }, ((List<ValueCollection>)folded.toInfoTable().getRows()).Select(r => Convert.ToDouble(((IPrimitiveType)r.getValue("value")).getValue())));
 		}
 	}
 }
