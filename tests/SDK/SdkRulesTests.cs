@@ -165,6 +165,20 @@ namespace OSIPIConnector.Tests.SDK
 			Assert.Equal("{\"a\":1,\"b\":[true,\"x\",null],\"c\":{\"d\":2.5}}", written.ToString());
 
 			Assert.Throws<XmlException>(() => XMLUtilities.createDocumentFromStream(new MemoryStream(Encoding.UTF8.GetBytes("<a><b></a>"))));
+			Assert.Throws<XmlException>(() => new XMLPrimitive("<a><b></a>"));
+
+			MemoryStream blob = new MemoryStream();
+			new BlobPrimitive(new byte[] { 1, 2, 3, 4 }).writeToStream(blob);
+			Assert.Throws<EndOfStreamException>(() => BlobPrimitive.readFromStream(new MemoryStream(blob.ToArray(), 0, 6)));
+			Assert.Throws<Exception>(() => new BlobPrimitive("QUJ"));
+
+			InfoTable flows = new InfoTable();
+			flows.addField(new FieldDefinition("flow rate", BaseTypes.NUMBER));
+			ValueCollection flow = new ValueCollection();
+			flow.Add("flow rate", new NumberPrimitive(1));
+			flows.addRow(flow);
+			Assert.Throws<XmlException>(() => new InfoTablePrimitive(flows).convertToXML(new XmlDocument().CreateElement("cell")));
+			Assert.Throws<InvalidOperationException>(() => InfoTable.fromArray(new XmlNode[] { new XmlDocument().CreateTextNode("text") }));
 		}
 
 		[Fact]

@@ -777,6 +777,7 @@ namespace com.quararex.types
             }
             catch
             {
+                throw;
             }
             return it;
         }

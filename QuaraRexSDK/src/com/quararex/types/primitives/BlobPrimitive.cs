@@ -27,7 +27,7 @@ namespace com.quararex.types.primitives
             }
             catch (Exception)
             {
-                _content = new byte[0];
+                throw;
             }
         }
 
@@ -215,7 +215,7 @@ namespace com.quararex.types.primitives
             {
                 byte[] chunk = dr.ReadBytes(Math.Min(remaining, 8192));
                 if (chunk.Length == 0)
-                    break;
+                    throw new EndOfStreamException("Blob ended after " + (size - remaining) + " of " + size + " bytes");
                 buffer.Write(chunk, 0, chunk.Length);
                 remaining -= chunk.Length;
             }

@@ -160,7 +160,7 @@ namespace com.quararex.types.primitives
             }
             catch (Exception)
             {
-                return parent.OwnerDocument.CreateElement("infoTable");
+                throw;
             }
 
 

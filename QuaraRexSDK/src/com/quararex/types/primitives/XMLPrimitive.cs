@@ -35,7 +35,7 @@ namespace com.quararex.types.primitives
 				_xmldoc.XmlResolver = null;
 				_xmldoc.LoadXml(xmlString);
 			}
-			catch (Exception) {
+			catch (Exception) when (String.IsNullOrEmpty(xmlString)) {
 				_xmldoc=null;
 			}
 		}
