@@ -100,6 +100,19 @@ namespace OSIPIConnector.Tests.SDK
 			configurator.setAsConnectionServerType();
 			ClientConfigurator copied = configurator.copyConfiguration();
 			Assert.Equal((5u, "gateway", 9u, 3u, configurator.getType()), (copied.IdlePingRate, copied.Name, copied.MaxMsgHandlerThreadCount, copied.MaxApiTaskerThreadCount, copied.getType()));
+
+			VariantPrimitive variant = new VariantPrimitive(new StringPrimitive("pump"));
+			((StringPrimitive)((VariantPrimitive)variant.Clone()).getTypedValue()).setValue("tank");
+			Assert.Equal("pump", variant.getStringValue());
+			JSONPrimitive json = new JSONPrimitive(JObject.Parse("{\"a\":1}"));
+			((JSONPrimitive)json.Clone()).getTypedValue()["a"] = 2;
+			Assert.Equal(1, (int)json.getTypedValue()["a"]);
+			XMLPrimitive xml = new XMLPrimitive("<a/>");
+			((XMLPrimitive)xml.Clone()).getTypedValue().DocumentElement.SetAttribute("b", "c");
+			Assert.Equal("<a />", xml.getStringValue());
+			ValueCollection values = new ValueCollection();
+			values["name"] = null;
+			Assert.Null(values.clone()["name"]);
 		}
 
 		[Fact]

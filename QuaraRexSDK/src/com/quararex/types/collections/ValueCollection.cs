@@ -266,7 +266,7 @@ namespace com.quararex.types.collections
 
             foreach (String key in _col.Keys)
             {
-                aResult._col.Add(key, _col[key].Clone());
+                aResult._col.Add(key, _col[key]?.Clone());
             }
 
             return aResult;

@@ -131,7 +131,7 @@ namespace com.quararex.types.primitives
 
         public IPrimitiveType Clone()
         {
-            return this;
+            return new JSONPrimitive((JObject)_values?.DeepClone());
         }
 
         public static JSONPrimitive convertFromXML(XmlElement content)

@@ -101,7 +101,7 @@ namespace com.quararex.types.primitives {
 
 		/// Clones this primitive
 		public IPrimitiveType Clone() {
-			return new VariantPrimitive(this._value);
+			return new VariantPrimitive(this._value?.Clone());
 		}
 
 		/// Converts the supplied object into a variant primitive wrapper.

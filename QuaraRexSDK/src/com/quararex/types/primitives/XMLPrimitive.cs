@@ -134,7 +134,7 @@ namespace com.quararex.types.primitives
 
 		/// Clones this primitive
 		public IPrimitiveType Clone() {
-			return new XMLPrimitive(_xmldoc);
+			return new XMLPrimitive((XmlDocument)_xmldoc?.CloneNode(true));
 		}
 
 		/// Converts the supplied XMLElement into a primitive wrapper
