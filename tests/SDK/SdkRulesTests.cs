@@ -135,6 +135,9 @@ namespace OSIPIConnector.Tests.SDK
 			List<StringPrimitive> names = new List<StringPrimitive> { new StringPrimitive("pump"), new StringPrimitive("flow") };
 			names.Sort();
 			Assert.Equal("flow", names[0].getTypedValue());
+
+			VariantPrimitive variant = new VariantPrimitive();
+			Assert.Equal((0, -1, 1), (variant.compare(null, null), variant.compare(null, variant), variant.compare(variant, null)));
 		}
 
 		private sealed class Shapes : IDataShapeDefinitionProvider

@@ -84,9 +84,9 @@ namespace com.quararex.types.primitives {
 		
 		public int compare(VariantPrimitive v1, VariantPrimitive v2) {
 			if(v1==null && v2==null)
-				return 1;
-			if(v1==null || v2==null)
 				return 0;
+			if(v1==null || v2==null)
+				return v1==null ? -1 : 1;
 
 			return v1.getTypedValue().CompareTo(v2.getTypedValue().getValue());
 		}
