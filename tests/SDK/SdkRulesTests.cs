@@ -112,6 +112,19 @@ namespace OSIPIConnector.Tests.SDK
 			configurator.setAsConnectionServerType();
 			ClientConfigurator copied = configurator.copyConfiguration();
 			Assert.Equal((5u, "gateway", 9u, 3u, configurator.getType()), (copied.IdlePingRate, copied.Name, copied.MaxMsgHandlerThreadCount, copied.MaxApiTaskerThreadCount, copied.getType()));
+
+			VariantPrimitive variant = new VariantPrimitive(new StringPrimitive("pump"));
+			((StringPrimitive)((VariantPrimitive)variant.Clone()).getTypedValue()).setValue("tank");
+			Assert.Equal("pump", variant.getStringValue());
+			JSONPrimitive json = new JSONPrimitive(JObject.Parse("{\"a\":1}"));
+			((JSONPrimitive)json.Clone()).getTypedValue()["a"] = 2;
+			Assert.Equal(1, (int)json.getTypedValue()["a"]);
+			XMLPrimitive xml = new XMLPrimitive("<a/>");
+			((XMLPrimitive)xml.Clone()).getTypedValue().DocumentElement.SetAttribute("b", "c");
+			Assert.Equal("<a />", xml.getStringValue());
+			ValueCollection values = new ValueCollection();
+			values["name"] = null;
+			Assert.Null(values.clone()["name"]);
 		}
 
 		[Fact]
@@ -136,6 +149,9 @@ namespace OSIPIConnector.Tests.SDK
 			List<StringPrimitive> names = new List<StringPrimitive> { new StringPrimitive("pump"), new StringPrimitive("flow") };
 			names.Sort();
 			Assert.Equal("flow", names[0].getTypedValue());
+
+			VariantPrimitive variant = new VariantPrimitive();
+			Assert.Equal((0, -1, 1), (variant.compare(null, null), variant.compare(null, variant), variant.compare(variant, null)));
 		}
 
 		private sealed class Shapes : IDataShapeDefinitionProvider
@@ -179,6 +195,20 @@ namespace OSIPIConnector.Tests.SDK
 			Assert.Equal("{\"a\":1,\"b\":[true,\"x\",null],\"c\":{\"d\":2.5}}", written.ToString());
 
 			Assert.Throws<XmlException>(() => XMLUtilities.createDocumentFromStream(new MemoryStream(Encoding.UTF8.GetBytes("<a><b></a>"))));
+			Assert.Throws<XmlException>(() => new XMLPrimitive("<a><b></a>"));
+
+			MemoryStream blob = new MemoryStream();
+			new BlobPrimitive(new byte[] { 1, 2, 3, 4 }).writeToStream(blob);
+			Assert.Throws<EndOfStreamException>(() => BlobPrimitive.readFromStream(new MemoryStream(blob.ToArray(), 0, 6)));
+			Assert.Throws<Exception>(() => new BlobPrimitive("QUJ"));
+
+			InfoTable flows = new InfoTable();
+			flows.addField(new FieldDefinition("flow rate", BaseTypes.NUMBER));
+			ValueCollection flow = new ValueCollection();
+			flow.Add("flow rate", new NumberPrimitive(1));
+			flows.addRow(flow);
+			Assert.Throws<XmlException>(() => new InfoTablePrimitive(flows).convertToXML(new XmlDocument().CreateElement("cell")));
+			Assert.Throws<InvalidOperationException>(() => InfoTable.fromArray(new XmlNode[] { new XmlDocument().CreateTextNode("text") }));
 		}
 
 		[Fact]

@@ -84,9 +84,9 @@ namespace com.quararex.types.primitives {
 		
 		public int compare(VariantPrimitive v1, VariantPrimitive v2) {
 			if(v1==null && v2==null)
-				return 1;
-			if(v1==null || v2==null)
 				return 0;
+			if(v1==null || v2==null)
+				return v1==null ? -1 : 1;
 
 			return v1.getTypedValue().CompareTo(v2.getTypedValue().getValue());
 		}
@@ -101,7 +101,7 @@ namespace com.quararex.types.primitives {
 
 		/// Clones this primitive
 		public IPrimitiveType Clone() {
-			return new VariantPrimitive(this._value);
+			return new VariantPrimitive(this._value?.Clone());
 		}
 
 		/// Converts the supplied object into a variant primitive wrapper.

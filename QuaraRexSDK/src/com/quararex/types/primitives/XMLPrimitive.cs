@@ -35,7 +35,7 @@ namespace com.quararex.types.primitives
 				_xmldoc.XmlResolver = null;
 				_xmldoc.LoadXml(xmlString);
 			}
-			catch (Exception) {
+			catch (Exception) when (String.IsNullOrEmpty(xmlString)) {
 				_xmldoc=null;
 			}
 		}
@@ -134,7 +134,7 @@ namespace com.quararex.types.primitives
 
 		/// Clones this primitive
 		public IPrimitiveType Clone() {
-			return new XMLPrimitive(_xmldoc);
+			return new XMLPrimitive((XmlDocument)_xmldoc?.CloneNode(true));
 		}
 
 		/// Converts the supplied XMLElement into a primitive wrapper
