@@ -1006,11 +1006,13 @@ namespace com.quararex.communications.client
         {
             public Int32 length;
             public IntPtr listPtr;
+            private Byte isServiceList;
 
             public twWRegInfoList(twWPropertyRegInfo[] props)
             {
                 this.length = 0;
                 this.listPtr = IntPtr.Zero;
+                this.isServiceList = 0;
                 this.Init(props);
             }
 
@@ -1018,6 +1020,7 @@ namespace com.quararex.communications.client
             {
                 this.length = 0;
                 this.listPtr = IntPtr.Zero;
+                this.isServiceList = 1;
                 this.Init(props);
             }
 
@@ -1040,6 +1043,11 @@ namespace com.quararex.communications.client
 
             public void Dispose()
             {
+                var itemType = this.isServiceList != 0 ? typeof(twWServiceRegInfo) : typeof(twWPropertyRegInfo);
+                for (var i = 0; i < this.length; i++)
+                {
+                    Marshal.DestroyStructure(new IntPtr((long)this.listPtr + i * Marshal.SizeOf(itemType)), itemType);
+                }
                 Marshal.FreeCoTaskMem(this.listPtr);
             }
         }
