@@ -301,7 +301,7 @@ namespace com.quararex.communications.client.things.filetransfer
 			{
 				lock (_vDirsLock)
 				{
-					_vDirs.Add(dirName, path);
+					_vDirs.TryAdd(dirName, path);
 				}
 			}
 		}
@@ -311,9 +311,12 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// </summary>
 		public void BindVirtualDirectories()
 		{
-			foreach (KeyValuePair<string, string> kvPair in _vDirs)
+			lock (_vDirsLock)
 			{
-				AddVirtualDirectory(kvPair.Key, kvPair.Value, false);
+				foreach (KeyValuePair<string, string> kvPair in _vDirs)
+				{
+					AddVirtualDirectory(kvPair.Key, kvPair.Value, false);
+				}
 			}
 		}
 
@@ -440,7 +443,10 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// <returns>The list of virtual directories to real mapped path.</returns>
 		public List<KeyValuePair<string, string>> ListVirtualDirs()
 		{
-			return _vDirs.ToList();
+			lock (_vDirsLock)
+			{
+				return _vDirs.ToList();
+			}
 		}
 
 		/// <summary>
@@ -633,9 +639,12 @@ namespace com.quararex.communications.client.things.filetransfer
 			ObjectToString objectToString = new ObjectToString(this);
 			objectToString.append("name", getName());
 
-			foreach (var kvPair in _vDirs)
+			lock (_vDirsLock)
 			{
-				objectToString.append(kvPair.Key, kvPair.Value);
+				foreach (var kvPair in _vDirs)
+				{
+					objectToString.append(kvPair.Key, kvPair.Value);
+				}
 			}
 
 			objectToString.append("stagingPath", getStagingPath());
