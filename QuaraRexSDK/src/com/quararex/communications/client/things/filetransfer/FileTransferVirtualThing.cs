@@ -53,9 +53,9 @@ namespace com.quararex.communications.client.things.filetransfer
 			_fileTransferStateChangedInstance?.Invoke(this, args);
 		}
 
-		private static event EventHandler<FileTransferEventArgs> _fileTransferStateChangedInstance;
+		private event EventHandler<FileTransferEventArgs> _fileTransferStateChangedInstance;
 		/// <summary>Event that can be subscribed to, to get file transfer status information.</summary>
-		public static event EventHandler<FileTransferEventArgs> FileTransferStateChanged
+		public event EventHandler<FileTransferEventArgs> FileTransferStateChanged
 		{
 			add { _fileTransferStateChangedInstance += value; }
 			remove { _fileTransferStateChangedInstance -= value; }
