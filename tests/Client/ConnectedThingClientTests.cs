@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
+using System.Runtime.CompilerServices;
 using com.quararex.common.exceptions;
 using com.quararex.communications.client;
+using com.quararex.communications.client.things.filetransfer;
 using com.quararex.communications.common;
 using Newtonsoft.Json.Linq;
 using OSIPIConnector.Tests.Support;
@@ -64,6 +68,47 @@ namespace OSIPIConnector.Tests.Client
 				}
 				Assert.Equal(HttpStatusCode.Unauthorized, platform.Service("OtherGateway", "GetVersion", "{}", "wrong-key").Status);
 				Assert.Equal(HttpStatusCode.NotFound, platform.Service("OtherGateway", "GetVersion").Status);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static WeakReference Discarded(ConnectedThingClient client)
+		{
+			return new WeakReference(new FileTransferVirtualThing("Discarded", "", client, null));
+		}
+
+		[Fact]
+		public void FileTransferThingsKeepTheirDirectoriesAndEventsToThemselves()
+		{
+			string folder = Directory.CreateTempSubdirectory("outbox").FullName;
+			File.WriteAllText(Path.Combine(folder, "a.txt"), "level 3");
+			using (Platform platform = new Platform())
+			{
+				ConnectedThingClient client = Client(platform, Platform.Key, "FilesGateway");
+				try
+				{
+					FileTransferVirtualThing sender = new FileTransferVirtualThing("Sender", "", client, new Dictionary<string, string> { { "out", folder } });
+					FileTransferVirtualThing other = new FileTransferVirtualThing("Other", "", client, null);
+					sender.AddVirtualDirectory("out", "/elsewhere");
+					Assert.Equal(folder, sender.getVirtualPath("/out"));
+
+					int sent = 0, elsewhere = 0;
+					sender.FileTransferStateChanged += (s, e) => sent++;
+					other.FileTransferStateChanged += (s, e) => elsewhere++;
+					client.start();
+					sender.SendFile("/out", "a.txt", "Repository", "/", "a.txt", 10000, false);
+					Assert.Equal((1, 0), (sent, elsewhere));
+
+					WeakReference discarded = Discarded(client);
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+					Assert.False(discarded.IsAlive);
+				}
+				finally
+				{
+					client.shutdown();
+					Directory.Delete(folder, true);
+				}
 			}
 		}
 	}

@@ -53,6 +53,22 @@ namespace com.quararex.communications.client.things.filetransfer
 			_fileTransferStateChangedInstance?.Invoke(this, args);
 		}
 
+		/// <summary>
+		/// Handler for the global stream that holds the instance weakly, so that the static event doesn't keep it alive.
+		/// </summary>
+		private static EventHandler<FileTransferEventArgs> WeakHandler(FileTransferVirtualThing instance)
+		{
+			WeakReference<FileTransferVirtualThing> thing = new WeakReference<FileTransferVirtualThing>(instance);
+			return (sender, args) =>
+			{
+				FileTransferVirtualThing target;
+				if (thing.TryGetTarget(out target))
+				{
+					target.OnFileTransferStateChangedStatic(sender, args);
+				}
+			};
+		}
+
 		private event EventHandler<FileTransferEventArgs> _fileTransferStateChangedInstance;
 		/// <summary>Event that can be subscribed to, to get file transfer status information.</summary>
 		public event EventHandler<FileTransferEventArgs> FileTransferStateChanged
@@ -63,6 +79,7 @@ namespace com.quararex.communications.client.things.filetransfer
 
 		private readonly Dictionary<string, string> _vDirs = new Dictionary<string, string>();
 		private readonly object _vDirsLock = new object();
+		private EventHandler<FileTransferEventArgs> _stateChangedHandler;
 
 		#endregion 
 
@@ -96,7 +113,7 @@ namespace com.quararex.communications.client.things.filetransfer
 					AddVirtualDirectory(kvPair.Key, kvPair.Value);
 				}
 			}
-			FileTransferStateChangedStatic += OnFileTransferStateChangedStatic;
+			FileTransferStateChangedStatic += _stateChangedHandler = WeakHandler(this);
 
 			LoggerFactory.Log(LOG, TraceEventType.Information, "Creating new " + ToString());
 			initializeFromAnnotations();
@@ -140,7 +157,7 @@ namespace com.quararex.communications.client.things.filetransfer
 					AddVirtualDirectory(kvPair.Key, kvPair.Value);
 				}
 			}
-			FileTransferStateChangedStatic += OnFileTransferStateChangedStatic;
+			FileTransferStateChangedStatic += _stateChangedHandler = WeakHandler(this);
 
 			LoggerFactory.Log(LOG, TraceEventType.Information, "Creating new " + ToString());
 			initializeFromAnnotations();
@@ -151,7 +168,7 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// </summary>
 		~FileTransferVirtualThing()
 		{
-			FileTransferStateChangedStatic -= OnFileTransferStateChangedStatic;
+			FileTransferStateChangedStatic -= _stateChangedHandler;
 
 			if (_vDirs == null)
 			{
