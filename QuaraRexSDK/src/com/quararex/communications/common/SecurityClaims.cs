@@ -63,7 +63,7 @@ namespace com.quararex.communications.common
             }
             catch (Exception e)
             {
-
+                throw;
             }
 
             String userId = "";
