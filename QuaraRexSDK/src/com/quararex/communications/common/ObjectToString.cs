@@ -163,7 +163,8 @@ namespace com.quararex.communications.common
             }
             else
             {
-                _buf.Append(", ");
+                _buf.Append(first ? "" : ", ");
+                first = false;
             }
             return _buf;
         }
@@ -173,7 +174,7 @@ namespace com.quararex.communications.common
         /// </summary>
         public override String ToString()
         {
-            return _buf.Append("]").ToString();
+            return _buf.ToString() + "]";
         }
     }
 } // end-of-namespace
