@@ -108,9 +108,10 @@ namespace com.quararex.common.utils
 
         public static void outputXMLDoc(XmlDocument outdoc, String filepath)
         {
-            XmlTextWriter xtw = new XmlTextWriter(filepath, SharedConstants.DEFAULT_ENCODING_ENUM);
-            outdoc.WriteContentTo(xtw);      
-            xtw.Close();
+            using (XmlTextWriter xtw = new XmlTextWriter(filepath, SharedConstants.DEFAULT_ENCODING_ENUM))
+            {
+                outdoc.WriteContentTo(xtw);      
+            }
         }
 
         public static void outputXMLDocFormatted(XmlDocument outdoc, String filepath)
