@@ -140,7 +140,7 @@ namespace com.quararex.common.logging
         /// <param name="data">Event data</param>
         public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, object data)
         {
-            WriteLog(eventCache, source, eventType, id, data.ToString(), null);
+            WriteLog(eventCache, source, eventType, id, data?.ToString(), null);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace com.quararex.common.logging
         public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, params object[] data)
         {
             StringBuilder msg = new StringBuilder();
-            for (int i = 0; i < data.Length; i++)
+            for (int i = 0; data != null && i < data.Length; i++)
             {
                 msg.AppendFormat("{0}", data[i]);
             }
