@@ -119,7 +119,7 @@ namespace com.quararex.common.utils
             {
                 return false;
             }
-            if(isNumeric(value) && Double.Parse(value) != 0)
+            if(isNumeric(value) && Double.TryParse(value, out double number) && number != 0)
             {
                 return true;
             }
