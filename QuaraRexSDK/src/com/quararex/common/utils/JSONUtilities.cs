@@ -20,7 +20,7 @@ namespace com.quararex.common.utils
     {
         protected static TraceSource _logger = LoggerFactory.getLogger(typeof(JSONUtilities));
         protected static readonly char JSON_START_OBJECT = '{';
-        protected static readonly char JSON_END_OBJECT = '{';
+        protected static readonly char JSON_END_OBJECT = '}';
         protected static readonly char JSON_FIELD_DELIMITER = ':';
         protected static readonly char JSON_FIELDNAME_DELIMITER = '\"';
         protected static readonly char JSON_STRING_DELIMITER = '\"';
