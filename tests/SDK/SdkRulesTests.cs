@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -165,6 +166,13 @@ namespace OSIPIConnector.Tests.SDK
 			Assert.Equal("{\"a\":1,\"b\":[true,\"x\",null],\"c\":{\"d\":2.5}}", written.ToString());
 
 			Assert.Throws<XmlException>(() => XMLUtilities.createDocumentFromStream(new MemoryStream(Encoding.UTF8.GetBytes("<a><b></a>"))));
+
+			string file = Path.Combine(Directory.CreateTempSubdirectory("xml").FullName, "comment.xml");
+			XmlDocument commented = new XmlDocument();
+			commented.AppendChild(commented.CreateComment("a--b"));
+			Assert.Throws<ArgumentException>(() => XMLUtilities.outputXMLDoc(commented, file));
+			new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+			Directory.Delete(Path.GetDirectoryName(file), true);
 		}
 
 		[Fact]
@@ -174,6 +182,22 @@ namespace OSIPIConnector.Tests.SDK
 			Assert.Equal(("operator", "pa:ss"), (claims.getClaims()[RESTAPIConstants.PARAM_USERID], claims.getClaims()[RESTAPIConstants.PARAM_PASSWORD]));
 			Assert.DoesNotContain("pa:ss", claims.ToString());
 			Assert.Contains("operator", claims.ToString());
+			Assert.Throws<Exception>(() => SecurityClaims.fromBasicAuth("Basic b3Blcm"));
+		}
+
+		[Fact]
+		public void PlainTextFormsAreWrittenAndReadAsDocumented()
+		{
+			ObjectToString description = new ObjectToString("Pump").append("P1").append("flow", 12);
+			Assert.Equal("Pump [P1, flow: 12]", description.ToString());
+			Assert.Equal("Pump [P1, flow: 12]", description.ToString());
+
+			Assert.False(StringUtilities.parseBoolean("-"));
+
+			FixedFieldTraceListener listener = new FixedFieldTraceListener();
+			listener.TraceData(null, "test", TraceEventType.Information, 1, (object)null);
+			listener.TraceData(null, "test", TraceEventType.Information, 1, (object[])null);
+			listener.Close();
 		}
 
 		private sealed class Waiter : com.quararex.dotnet.common.Task
