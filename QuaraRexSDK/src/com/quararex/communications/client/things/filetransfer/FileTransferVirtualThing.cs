@@ -53,9 +53,25 @@ namespace com.quararex.communications.client.things.filetransfer
 			_fileTransferStateChangedInstance?.Invoke(this, args);
 		}
 
-		private static event EventHandler<FileTransferEventArgs> _fileTransferStateChangedInstance;
+		/// <summary>
+		/// Handler for the global stream that holds the instance weakly, so that the static event doesn't keep it alive.
+		/// </summary>
+		private static EventHandler<FileTransferEventArgs> WeakHandler(FileTransferVirtualThing instance)
+		{
+			WeakReference<FileTransferVirtualThing> thing = new WeakReference<FileTransferVirtualThing>(instance);
+			return (sender, args) =>
+			{
+				FileTransferVirtualThing target;
+				if (thing.TryGetTarget(out target))
+				{
+					target.OnFileTransferStateChangedStatic(sender, args);
+				}
+			};
+		}
+
+		private event EventHandler<FileTransferEventArgs> _fileTransferStateChangedInstance;
 		/// <summary>Event that can be subscribed to, to get file transfer status information.</summary>
-		public static event EventHandler<FileTransferEventArgs> FileTransferStateChanged
+		public event EventHandler<FileTransferEventArgs> FileTransferStateChanged
 		{
 			add { _fileTransferStateChangedInstance += value; }
 			remove { _fileTransferStateChangedInstance -= value; }
@@ -63,6 +79,7 @@ namespace com.quararex.communications.client.things.filetransfer
 
 		private readonly Dictionary<string, string> _vDirs = new Dictionary<string, string>();
 		private readonly object _vDirsLock = new object();
+		private EventHandler<FileTransferEventArgs> _stateChangedHandler;
 
 		#endregion 
 
@@ -96,7 +113,7 @@ namespace com.quararex.communications.client.things.filetransfer
 					AddVirtualDirectory(kvPair.Key, kvPair.Value);
 				}
 			}
-			FileTransferStateChangedStatic += OnFileTransferStateChangedStatic;
+			FileTransferStateChangedStatic += _stateChangedHandler = WeakHandler(this);
 
 			LoggerFactory.Log(LOG, TraceEventType.Information, "Creating new " + ToString());
 			initializeFromAnnotations();
@@ -140,7 +157,7 @@ namespace com.quararex.communications.client.things.filetransfer
 					AddVirtualDirectory(kvPair.Key, kvPair.Value);
 				}
 			}
-			FileTransferStateChangedStatic += OnFileTransferStateChangedStatic;
+			FileTransferStateChangedStatic += _stateChangedHandler = WeakHandler(this);
 
 			LoggerFactory.Log(LOG, TraceEventType.Information, "Creating new " + ToString());
 			initializeFromAnnotations();
@@ -151,7 +168,7 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// </summary>
 		~FileTransferVirtualThing()
 		{
-			FileTransferStateChangedStatic -= OnFileTransferStateChangedStatic;
+			FileTransferStateChangedStatic -= _stateChangedHandler;
 
 			if (_vDirs == null)
 			{
@@ -301,7 +318,7 @@ namespace com.quararex.communications.client.things.filetransfer
 			{
 				lock (_vDirsLock)
 				{
-					_vDirs.Add(dirName, path);
+					_vDirs.TryAdd(dirName, path);
 				}
 			}
 		}
@@ -311,9 +328,12 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// </summary>
 		public void BindVirtualDirectories()
 		{
-			foreach (KeyValuePair<string, string> kvPair in _vDirs)
+			lock (_vDirsLock)
 			{
-				AddVirtualDirectory(kvPair.Key, kvPair.Value, false);
+				foreach (KeyValuePair<string, string> kvPair in _vDirs)
+				{
+					AddVirtualDirectory(kvPair.Key, kvPair.Value, false);
+				}
 			}
 		}
 
@@ -440,7 +460,10 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// <returns>The list of virtual directories to real mapped path.</returns>
 		public List<KeyValuePair<string, string>> ListVirtualDirs()
 		{
-			return _vDirs.ToList();
+			lock (_vDirsLock)
+			{
+				return _vDirs.ToList();
+			}
 		}
 
 		/// <summary>
@@ -633,9 +656,12 @@ namespace com.quararex.communications.client.things.filetransfer
 			ObjectToString objectToString = new ObjectToString(this);
 			objectToString.append("name", getName());
 
-			foreach (var kvPair in _vDirs)
+			lock (_vDirsLock)
 			{
-				objectToString.append(kvPair.Key, kvPair.Value);
+				foreach (var kvPair in _vDirs)
+				{
+					objectToString.append(kvPair.Key, kvPair.Value);
+				}
 			}
 
 			objectToString.append("stagingPath", getStagingPath());
