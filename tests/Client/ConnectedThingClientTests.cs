@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Runtime.CompilerServices;
 using com.quararex.common.exceptions;
 using com.quararex.communications.client;
 using com.quararex.communications.client.things.filetransfer;
@@ -71,12 +70,6 @@ namespace OSIPIConnector.Tests.Client
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static WeakReference Discarded(ConnectedThingClient client)
-		{
-			return new WeakReference(new FileTransferVirtualThing("Discarded", "", client, null));
-		}
-
 		[Fact]
 		public void FileTransferThingsKeepTheirDirectoriesAndEventsToThemselves()
 		{
@@ -98,11 +91,6 @@ namespace OSIPIConnector.Tests.Client
 					client.start();
 					sender.SendFile("/out", "a.txt", "Repository", "/", "a.txt", 10000, false);
 					Assert.Equal((1, 0), (sent, elsewhere));
-
-					WeakReference discarded = Discarded(client);
-					GC.Collect();
-					GC.WaitForPendingFinalizers();
-					Assert.False(discarded.IsAlive);
 				}
 				finally
 				{

@@ -53,22 +53,6 @@ namespace com.quararex.communications.client.things.filetransfer
 			_fileTransferStateChangedInstance?.Invoke(this, args);
 		}
 
-		/// <summary>
-		/// Handler for the global stream that holds the instance weakly, so that the static event doesn't keep it alive.
-		/// </summary>
-		private static EventHandler<FileTransferEventArgs> WeakHandler(FileTransferVirtualThing instance)
-		{
-			WeakReference<FileTransferVirtualThing> thing = new WeakReference<FileTransferVirtualThing>(instance);
-			return (sender, args) =>
-			{
-				FileTransferVirtualThing target;
-				if (thing.TryGetTarget(out target))
-				{
-					target.OnFileTransferStateChangedStatic(sender, args);
-				}
-			};
-		}
-
 		private event EventHandler<FileTransferEventArgs> _fileTransferStateChangedInstance;
 		/// <summary>Event that can be subscribed to, to get file transfer status information.</summary>
 		public event EventHandler<FileTransferEventArgs> FileTransferStateChanged
@@ -79,7 +63,6 @@ namespace com.quararex.communications.client.things.filetransfer
 
 		private readonly Dictionary<string, string> _vDirs = new Dictionary<string, string>();
 		private readonly object _vDirsLock = new object();
-		private EventHandler<FileTransferEventArgs> _stateChangedHandler;
 
 		#endregion 
 
@@ -113,7 +96,7 @@ namespace com.quararex.communications.client.things.filetransfer
 					AddVirtualDirectory(kvPair.Key, kvPair.Value);
 				}
 			}
-			FileTransferStateChangedStatic += _stateChangedHandler = WeakHandler(this);
+			FileTransferStateChangedStatic += OnFileTransferStateChangedStatic;
 
 			LoggerFactory.Log(LOG, TraceEventType.Information, "Creating new " + ToString());
 			initializeFromAnnotations();
@@ -157,7 +140,7 @@ namespace com.quararex.communications.client.things.filetransfer
 					AddVirtualDirectory(kvPair.Key, kvPair.Value);
 				}
 			}
-			FileTransferStateChangedStatic += _stateChangedHandler = WeakHandler(this);
+			FileTransferStateChangedStatic += OnFileTransferStateChangedStatic;
 
 			LoggerFactory.Log(LOG, TraceEventType.Information, "Creating new " + ToString());
 			initializeFromAnnotations();
@@ -168,7 +151,7 @@ namespace com.quararex.communications.client.things.filetransfer
 		/// </summary>
 		~FileTransferVirtualThing()
 		{
-			FileTransferStateChangedStatic -= _stateChangedHandler;
+			FileTransferStateChangedStatic -= OnFileTransferStateChangedStatic;
 
 			if (_vDirs == null)
 			{
