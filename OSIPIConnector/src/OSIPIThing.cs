@@ -286,7 +286,8 @@ namespace com.quararex.osipi
                     //get the properties from the OSI Config
                     Guid uniqueID = new Guid(row.getStringValue("uniqueId"));
                     AFElement element = AFElement.FindElement(_piSystem, uniqueID);
-
+                    if (element == null)
+                        continue;
 
                     _afDataPipe.AddSignups(element.Attributes);
 
@@ -314,7 +315,9 @@ namespace com.quararex.osipi
                 foreach (ValueCollection row in (List<ValueCollection>)_OSIConfig.OSIPIPointConfigTable.getRows())
                 {
                     string source = row.getStringValue("Source");
-                    PIPoint pipoint = PIPoint.FindPIPoint(_piServer, source);
+                    PIPoint pipoint;
+                    if (!PIPoint.TryFindPIPoint(_piServer, source, out pipoint))
+                        continue;
 
                     pipointsToSubscribeTo.Add(pipoint);
                 }
@@ -571,7 +574,9 @@ namespace com.quararex.osipi
                     foreach (ValueCollection vc in (List<ValueCollection>)itemTable.getRows())
                     {
                         string source = vc.getStringValue("Source");
-                        PIPoint pipoint = PIPoint.FindPIPoint(_piServer, source);
+                        PIPoint pipoint;
+                        if (!PIPoint.TryFindPIPoint(_piServer, source, out pipoint))
+                            continue;
 
                         AFValue afValue = pipoint.CurrentValue();
 
@@ -1385,7 +1390,7 @@ namespace com.quararex.osipi
             efEntries.Add(AFEVENT_FRAME_NAME, new StringPrimitive(eventFrame.Name));
             efEntries.Add(AFEVENT_FRAME_TYPE, new StringPrimitive(eventFrame.Type.ToString()));
             efEntries.Add(AFEVENT_FRAME_UNIQUEID, new StringPrimitive(eventFrame.UniqueID));
-            efEntries.Add(AFEVENT_FRAME_PRIMARY_REFERENCED_ELEMENT, new StringPrimitive(eventFrame.PrimaryReferencedElement.ToString()));
+            efEntries.Add(AFEVENT_FRAME_PRIMARY_REFERENCED_ELEMENT, new StringPrimitive(Convert.ToString(eventFrame.PrimaryReferencedElement)));
             efEntries.Add(AFEVENT_FRAME_REASON, new StringPrimitive(reason_attrValue));
             efEntries.Add(AFEVENT_FRAME_COMMENT, new StringPrimitive(comment));
             efEntries.Add(AFEVENT_FRAME_CHANGE_HISTORY, new StringPrimitive(changeHistory));
@@ -1397,7 +1402,7 @@ namespace com.quararex.osipi
             efEntries.Add(AFEVENT_FRAME_ACKNOWLEDGED_BY, new StringPrimitive(eventFrame.AcknowledgedBy));
             efEntries.Add(AFEVENT_FRAME_ACKNOWLEDGED_DATE, new DatetimePrimitive(eventFrame.AcknowledgedDate));
             efEntries.Add(AFEVENT_FRAME_SEVERITY, new StringPrimitive(eventFrame.Severity.ToString()));
-            efEntries.Add(AFEVENT_FRAME_TEMPLATE, new StringPrimitive(eventFrame.Template.ToString()));
+            efEntries.Add(AFEVENT_FRAME_TEMPLATE, new StringPrimitive(Convert.ToString(eventFrame.Template)));
             efEntries.Add(AFEVENT_FRAME_PATH, new StringPrimitive(eventFrame.GetPath()));
             efEntries.Add(AFEVENT_FRAME_CUSTOM_ATTRIBUTES, new InfoTablePrimitive(customAttributesTable));
             efEntries.Add(AFEVENT_FRAME_ENUMSET , new InfoTablePrimitive(enumSetTable));
@@ -1464,7 +1469,7 @@ namespace com.quararex.osipi
                     efEntries.Add(AFEVENT_FRAME_STARTTIME, new DatetimePrimitive(eventFrame.StartTime));
                     efEntries.Add(AFEVENT_FRAME_ENDTIME, new DatetimePrimitive(eventFrame.EndTime));
                     efEntries.Add(AFEVENT_FRAME_SEVERITY, new StringPrimitive(eventFrame.Severity.ToString()));
-                    efEntries.Add(AFEVENT_FRAME_TEMPLATE, new StringPrimitive(eventFrame.Template.ToString()));
+                    efEntries.Add(AFEVENT_FRAME_TEMPLATE, new StringPrimitive(Convert.ToString(eventFrame.Template)));
 
                     t.addRow(efEntries);
                 }
@@ -1732,7 +1737,7 @@ namespace com.quararex.osipi
                         string name = vc.getStringValue(AFATTRIBUTE_NAME);
                         foreach (OSIsoft.AF.Asset.AFAttribute attr in elem.Attributes)
                         {
-                            if (elem.Template.AttributeTemplates != null)
+                            if (elem.Template != null && elem.Template.AttributeTemplates != null)
                             {
                                 foreach (OSIsoft.AF.Asset.AFAttributeTemplate attrTemplate in elem.Template.AttributeTemplates)
                                 {

@@ -23,6 +23,7 @@ namespace OSIPIConnector.Tests.Connector
 				{
 					((JArray)af["afSystems"][0]["databases"]).Add(JObject.Parse("{'name':'North/South','elements':[{'name':'X'}]}"));
 					af.SelectToken("$..elements[?(@.name=='Mixer01')]")["description"] = "Rührwerk";
+					((JArray)af.SelectToken("$..eventFrames")).Add(JObject.Parse("{'id':'f1000000-0000-0000-0000-000000000003','name':'Operator note','start':'2024-06-01T03:10:00Z','end':'2024-06-01T03:20:00Z'}"));
 				});
 				Connector.StartBound(Platform);
 			}
@@ -71,6 +72,8 @@ namespace OSIPIConnector.Tests.Connector
 			Assert.Equal("Pump,Tank", Names(Rows("GetAFElementTemplates", new { database = "Plant", FilterByElementTemplate = "" })));
 			JToken tank = Rows("GetAFElementTemplates", new { database = "Plant", FilterByElementTemplate = "Tank" }).Single();
 			Assert.Equal("m3", (string)Row(tank["attributes"]["rows"], "Capacity")["uom"]);
+			JObject power = JObject.Parse("{'dataShape':{'fieldDefinitions':{'name':{'name':'name','baseType':'STRING'}}},'rows':[{'name':'Power'}]}");
+			Assert.False((bool)Rows("CheckIFAttributeHasTemplate", new { afAttributeInfoTable = power, uniqueID = "e1000000-0000-0000-0000-000000000004" })[0]["result"]);
 
 			JArray children = Rows("GetAFElementChildLevelInfoTable", new { database = "Plant", rootUniqueID = Site1 });
 			Assert.Equal("Pump01,Tank01", Names(children));
@@ -139,6 +142,8 @@ namespace OSIPIConnector.Tests.Connector
 			Assert.Equal("Pump01 trip,Tank01 high level", frames("05:00:00", "10:00:00"));
 			Assert.Equal("Pump01 trip", frames("04:30:00", "05:00:00"));
 			Assert.Equal("", frames("00:00:00", "03:00:00"));
+			Assert.Equal("Operator note", frames("03:00:00", "03:30:00"));
+			Assert.Single(Rows("GetAFEventFrameDetails", new { database = "Plant", uniqueID = "f1000000-0000-0000-0000-000000000003" }));
 			Assert.False((bool)Rows("GetAFEventFrameDetails", new { database = "Plant", uniqueID = "f1000000-0000-0000-0000-000000000002" })[0]["isAcknowledged"]);
 
 			Func<JObject> details = () => JObject.Parse(_s.Platform.Service(Support.Connector.Thing, "GetAFEventFrameDetails", JObject.FromObject(new { database = "Plant", uniqueID = Trip }).ToString()).Body);

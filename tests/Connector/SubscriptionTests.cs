@@ -72,7 +72,7 @@ namespace OSIPIConnector.Tests.Connector
 		public void SubscribedPointsArePushedKeptAndSurviveARestart()
 		{
 			string phase = """{"name":"Phase","Source":"BA:PHASE.1","BaseType":"STRING","SourceType":"System.String"}""";
-			Assert.Equal(HttpStatusCode.OK, Points("AddPIPointsForSubscription", Point("sinusoid", "sinusoid") + "," + Point("BA_LEVEL_1", "BA:LEVEL.1") + "," + phase).Status);
+			Assert.Equal(HttpStatusCode.OK, Points("AddPIPointsForSubscription", Point("removed", "no.such.tag") + "," + Point("sinusoid", "sinusoid") + "," + Point("BA_LEVEL_1", "BA:LEVEL.1") + "," + phase).Status);
 			foreach (string name in new[] { "sinusoid", "BA_LEVEL_1", "Phase" })
 			{
 				Assert.Equal(HttpStatusCode.OK, Call("SetRemotePropertyBinding", $$"""{"propertyName":"{{name}}"}""").Status);
@@ -135,7 +135,7 @@ namespace OSIPIConnector.Tests.Connector
 			Assert.Equal(HttpStatusCode.OK, Call("AddElementsForSubscription", """
 				{"items":{"dataShape":{"fieldDefinitions":{"name":{"name":"name","description":"","baseType":"STRING"},
 				"uniqueId":{"name":"uniqueId","description":"","baseType":"STRING"},"database":{"name":"database","description":"","baseType":"STRING"}}},
-				"rows":[{"name":"Mixer01","uniqueId":"e1000000-0000-0000-0000-000000000004","database":"Plant"}]}}
+				"rows":[{"name":"Removed","uniqueId":"e1000000-0000-0000-0000-0000000000ff","database":"Plant"},{"name":"Mixer01","uniqueId":"e1000000-0000-0000-0000-000000000004","database":"Plant"}]}}
 				""").Status);
 			Assert.Contains("e1000000-0000-0000-0000-000000000004", JObject.Parse(File.ReadAllText(_c.Config))["OSIElementAttributeSubscriptions"]["rows"].Select(r => (string)r["uniqueId"]));
 
