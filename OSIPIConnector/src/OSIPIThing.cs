@@ -289,6 +289,7 @@ namespace com.quararex.osipi
                     if (element == null)
                         continue;
 
+
                     _afDataPipe.AddSignups(element.Attributes);
 
                 }
